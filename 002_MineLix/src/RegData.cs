@@ -1,4 +1,4 @@
-using ALTETOR_VerDataCon;
+using ABSM_VerDataCon;
 
 namespace MineLix
 {

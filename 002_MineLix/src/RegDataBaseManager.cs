@@ -1,4 +1,4 @@
-using ALTETOR_VerDataCon;
+using ABSM_VerDataCon;
 using Microsoft.Win32;
 using System;
 using System.Data;
@@ -129,7 +129,7 @@ namespace MineLix
 			newIntegration.SetValue("CentralBase", VerDataCon.SetCryptData(centralBase, registryOperator.GetKey(), registryOperator.GetKeySec()), RegistryValueKind.Binary);
 			newIntegration.SetValue("MobileBase", VerDataCon.SetCryptData(mobileBase, registryOperator.GetKey(), registryOperator.GetKeySec()), RegistryValueKind.Binary);
 			// Status is written as the string "1" and is never encrypted.
-			newIntegration.SetValue("Status", 1, RegistryValueKind.String);
+			newIntegration.SetValue("Status", "1", RegistryValueKind.String);
 			newIntegration.SetValue("Encrypt", VerDataCon.SetCryptData(encryptString, registryOperator.GetKey(), registryOperator.GetKeySec()), RegistryValueKind.Binary);
 			newIntegration.SetValue("TrustCert", VerDataCon.SetCryptData(trustCertString, registryOperator.GetKey(), registryOperator.GetKeySec()), RegistryValueKind.Binary);
 		}

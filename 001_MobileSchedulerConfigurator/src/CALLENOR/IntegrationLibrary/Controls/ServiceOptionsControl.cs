@@ -229,7 +229,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
                 var configuredLoginType = Convert.ToInt32(dataKey.GetValue("KeyServiceLogingType", (int)AuthType.SQL));
                 var loginTypeFromAccount = String.Equals(accountName, "LocalSystem", StringComparison.OrdinalIgnoreCase)
                     ? (int)AuthType.SQL
-                    : (int)AuthType.Windows;
+                    : (int)AuthType.Domain;
 
                 // A stored DB login mode that disagrees with the account throws here, so start and
                 // restart refuse to run; LocalSystem maps to SQL, any other account to Windows. A

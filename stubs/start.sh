@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Starts the configurator under Mono with its stand-ins from stubs/: on the first run the
+# installer / management console stand-in prepares the registry (configurator password "admin",
+# SQL login "sa" with password "Sql-Pass1" for both databases). Without a display it runs in Xvfb.
+# MONO_REGISTRY_PATH and MONO_EVENTLOG_TYPE may point the registry and the event log elsewhere.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build MobileSchedulerConfigurator.slnx -nologo -v q
+state="${XDG_STATE_HOME:-$HOME/.local/state}/mobilescheduler"
+export MONO_IOMAP=all
+export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$state/registry}"
+export MONO_EVENTLOG_TYPE="${MONO_EVENTLOG_TYPE:-local:$state/eventlog}"
+mono stubs/Installer/bin/Debug/net48/Installer.exe sa Sql-Pass1 sa Sql-Pass1 admin
+program=001_MobileSchedulerConfigurator/bin/Debug/net48/MobileSchedulerConfigurator.exe
+if [ -n "${DISPLAY:-}" ]; then
+    exec mono "$program"
+else
+    exec xvfb-run -a -s "-screen 0 1280x1024x24" mono "$program"
+fi
