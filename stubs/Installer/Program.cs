@@ -1,7 +1,8 @@
 // Stand-in for the product's installer and its management console: leaves in the registry what
 // installing the product and logging in through the console leave there.
 // Usage: Installer.exe <central login> <central password> <mobile login> <mobile password> <configurator password>
-// An existing installation (the Data key) is left as it is.
+// SQL Server's own registration (instance name, services MSSQLSERVER and SQLBrowser) is written
+// too. An existing installation (the Data key) is left as it is.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -52,6 +53,10 @@ static class Program
             conf.SetValue("Psw", Encoding.ASCII.GetBytes(args[4]), RegistryValueKind.Binary);
         }
 
+        using (RegistryKey instances = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL"))
+        {
+            instances.SetValue("MSSQLSERVER", "MSSQL16.MSSQLSERVER", RegistryValueKind.String);
+        }
         AddService("MobileScheduler", "MobileScheduler", "LocalSystem", 1);
         AddService("MSSQLSERVER", "SQL Server (MSSQLSERVER)", @"NT Service\MSSQLSERVER", 4);
         AddService("SQLBrowser", "SQL Server Browser", @"NT AUTHORITY\LOCALSERVICE", 1);

@@ -26,7 +26,7 @@ namespace MobileSchedulerConfigurator.Tests
         {
             if (!_installed)
             {
-                int result = (int)System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Installer.exe")).EntryPoint.Invoke(null,
+                int result = (int)System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(TestEnvironment).Assembly.Location), "Installer.exe")).EntryPoint.Invoke(null,
                     new object[] { new[] { SqlLogin, SqlPassword, SqlLogin, SqlPassword, Password } });
                 Assert.Equal(0, result);
                 _installed = true;

@@ -10,7 +10,7 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages:
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 status=0
 timeout 1800 xvfb-run -a mono "$runner" tests/MobileSchedulerConfigurator.Tests/bin/Debug/net48/MobileSchedulerConfigurator.Tests.dll \
-    -noshadow -parallel none -xml "$work/results.xml" || status=$?
+    -noshadow -noappdomain -parallel none -xml "$work/results.xml" || status=$?
 python3 - "$work/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 tests = ET.parse(sys.argv[1]).getroot().iter("test")

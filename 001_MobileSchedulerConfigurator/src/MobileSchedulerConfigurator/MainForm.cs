@@ -101,7 +101,7 @@ namespace MobileSchedulerConfigurator
             // 
             // _serviceOptions
             // 
-            this._serviceOptions.Dock = System.Windows.Forms.DockStyle.Left;
+            this._serviceOptions.Dock = System.Windows.Forms.DockStyle.Fill;
             this._serviceOptions.Name = "_serviceOptions";
             // 
             // _gridLogs
@@ -109,15 +109,16 @@ namespace MobileSchedulerConfigurator
             this._gridLogs.AllowUserToAddRows = false;
             this._gridLogs.AllowUserToDeleteRows = false;
             this._gridLogs.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.Fill;
-            this._gridLogs.Dock = System.Windows.Forms.DockStyle.Fill;
+            this._gridLogs.Dock = System.Windows.Forms.DockStyle.Right;
+            this._gridLogs.Width = 380;
             this._gridLogs.Name = "_gridLogs";
             this._gridLogs.ReadOnly = true;
             this._gridLogs.RowHeadersVisible = false;
             // 
             // _panelTop
             // 
-            this._panelTop.Controls.Add(this._gridLogs);
             this._panelTop.Controls.Add(this._serviceOptions);
+            this._panelTop.Controls.Add(this._gridLogs);
             this._panelTop.Dock = System.Windows.Forms.DockStyle.Top;
             this._panelTop.Height = 337;
             this._panelTop.Name = "_panelTop";
@@ -126,7 +127,7 @@ namespace MobileSchedulerConfigurator
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(1100, 900);
+            this.ClientSize = new System.Drawing.Size(1080, 800);
             this.Controls.Add(this._gridDatabases);
             this.Controls.Add(this._panelTop);
             this.Controls.Add(this._menu);
