@@ -739,8 +739,8 @@ namespace SqlServerStandIn
             }
             Parser parser = new Parser((string)definition);
             List<Token> t = parser.Tokens;
-            int i = 2;
-            while (i < t.Count && (t[i].IsName || t[i].IsOp("."))) { i++; }
+            int i = 3;
+            while (i + 1 < t.Count && t[i].IsOp(".")) { i += 2; }
             bool parenthesized = i < t.Count && t[i].IsOp("(");
             i += parenthesized ? 1 : 0;
             int body = t.FindIndex(i, x => x.Is("AS"));

@@ -423,6 +423,7 @@ namespace SqlServerStandIn
             }
             catch (Exception e)
             {
+                Console.Error.WriteLine(e);
                 Error(new SqlError(50000, 16, e.Message));
                 last = 0x02;
             }

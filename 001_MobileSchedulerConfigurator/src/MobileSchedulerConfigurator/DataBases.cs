@@ -1262,6 +1262,8 @@ namespace MobileSchedulerConfigurator
                 command.Parameters.Add("@ArchivizationTime", SqlDbType.VarChar, 5).Value = NormalizeArchivizationTime(archivizationTime);
                 command.ExecuteNonQuery();
             }
+
+            UpdateSchedulePresentationInSettingsDetail(connection, transaction, uniqueId, settings, archivizationTime);
         }
 
         private void UpdateSchedulePresentationInSettingsDetail(SqlConnection connection, SqlTransaction transaction, string uniqueId, ScheduleSettings scheduleSettings, object archivizationTime)
