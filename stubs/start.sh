@@ -1,7 +1,9 @@
 #!/usr/bin/env bash
 # Starts the configurator under Mono with its stand-ins from stubs/: on the first run the
 # installer / management console stand-in prepares the registry (configurator password "admin",
-# SQL login "sa" with password "Sql-Pass1" for both databases). Without a display it runs in Xvfb.
+# SQL login "sa" with password "Sql-Pass1" for both databases), and the SQL Server stand-in runs
+# on 127.0.0.1:1433 (type "localhost" as the server) for as long as the program does, its data
+# seeded on the first run. Without a display it runs in Xvfb.
 # MONO_REGISTRY_PATH and MONO_EVENTLOG_TYPE may point the registry and the event log elsewhere.
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -11,9 +13,14 @@ export MONO_IOMAP=all
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$state/registry}"
 export MONO_EVENTLOG_TYPE="${MONO_EVENTLOG_TYPE:-local:$state/eventlog}"
 mono stubs/Installer/bin/Debug/net48/Installer.exe sa Sql-Pass1 sa Sql-Pass1 admin
+mkdir -p "$state"
+mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe --data "$state/sql" --login sa:Sql-Pass1 --login erpliteuser:Erp-Pass1 \
+    > "$state/sqlserver.log" 2>&1 &
+sql=$!
+trap 'kill $sql' EXIT
 program=001_MobileSchedulerConfigurator/bin/Debug/net48/MobileSchedulerConfigurator.exe
 if [ -n "${DISPLAY:-}" ]; then
-    exec mono "$program"
+    mono "$program"
 else
-    exec xvfb-run -a -s "-screen 0 1280x1024x24" mono "$program"
+    xvfb-run -a -s "-screen 0 1280x1024x24" mono "$program"
 fi
