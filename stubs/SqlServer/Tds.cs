@@ -320,25 +320,18 @@ namespace SqlServerStandIn
 
         private void EnvChange(byte type, string newValue, string oldValue)
         {
-            byte[] n = Encoding.Unicode.GetBytes(newValue);
-            byte[] o = Encoding.Unicode.GetBytes(oldValue);
-            _w.Write((byte)0xE3);
-            _w.Write((ushort)(3 + n.Length + o.Length));
-            _w.Write(type);
-            _w.Write((byte)newValue.Length);
-            _w.Write(n);
-            _w.Write((byte)oldValue.Length);
-            _w.Write(o);
+            EnvChange(type, Encoding.Unicode.GetBytes(newValue), Encoding.Unicode.GetBytes(oldValue), 2);
         }
 
-        private void EnvChange(byte type, byte[] newValue, byte[] oldValue)
+        /// <summary>ENVCHANGE with B_VARBYTE values, or B_VARCHAR ones (unit 2: lengths in characters).</summary>
+        private void EnvChange(byte type, byte[] newValue, byte[] oldValue, int unit = 1)
         {
             _w.Write((byte)0xE3);
             _w.Write((ushort)(3 + newValue.Length + oldValue.Length));
             _w.Write(type);
-            _w.Write((byte)newValue.Length);
+            _w.Write((byte)(newValue.Length / unit));
             _w.Write(newValue);
-            _w.Write((byte)oldValue.Length);
+            _w.Write((byte)(oldValue.Length / unit));
             _w.Write(oldValue);
         }
 

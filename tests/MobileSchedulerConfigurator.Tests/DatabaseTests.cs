@@ -40,12 +40,20 @@ namespace MobileSchedulerConfigurator.Tests
             }
             SqlConnection.ClearAllPools();
             _sql.Dispose();
+            foreach (string folder in Directory.GetDirectories(Path.GetTempPath(), Path.GetFileName(_folder) + "*"))
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
-        private static TdsServer StartSql(string folder, string password)
+        private static TdsServer StartSql(string folder, string password, bool erpliteuser = true)
         {
-            string seed = Path.Combine(Path.GetDirectoryName(typeof(TdsServer).Assembly.Location), "seed.sql");
-            return new TdsServer(0, 0, folder, seed, new Dictionary<string, string> { { TestEnvironment.SqlLogin, password }, { "erpliteuser", "erp" } });
+            Dictionary<string, string> logins = new Dictionary<string, string> { { TestEnvironment.SqlLogin, password } };
+            if (erpliteuser)
+            {
+                logins.Add("erpliteuser", "erp");
+            }
+            return new TdsServer(0, 0, folder, Path.Combine(Path.GetDirectoryName(typeof(TdsServer).Assembly.Location), "seed.sql"), logins);
         }
 
         private object Query(string database, string sql)
@@ -206,6 +214,22 @@ namespace MobileSchedulerConfigurator.Tests
             DataRow server = new DatabaseManager(AuthType.SQL).GetServerList().Rows.Cast<DataRow>().Single();
             Assert.Equal(Environment.MachineName, server["Name"]);
             Assert.Equal("", server["Instance"]);
+        }
+
+        [Fact]
+        public void Woken_server_gets_the_erpliteuser_login_set_or_tells_it_is_missing()
+        {
+            using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
+            {
+                DataBases.SetUserErpliteuser(_server);
+                Assert.Empty(answer.Seen);
+            }
+            using (TdsServer other = StartSql(_folder + "-nologin", TestEnvironment.SqlPassword, false))
+            using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
+            {
+                DataBases.SetUserErpliteuser("localhost," + other.Port);
+                Assert.Contains("Cannot alter the login 'erpliteuser'", Assert.Single(answer.Seen));
+            }
         }
 
         [Fact]
