@@ -83,9 +83,14 @@ namespace SqlServerStandIn
             }
         }
 
+        public string PathOf(string name)
+        {
+            return Path.Combine(_folder, name + ".db");
+        }
+
         public SqliteConnection Open(string name)
         {
-            SqliteConnection connection = new SqliteConnection("Data Source=" + Path.Combine(_folder, name + ".db"));
+            SqliteConnection connection = new SqliteConnection("Data Source=" + PathOf(name));
             connection.Open();
             Engine.Run(connection, "PRAGMA busy_timeout = 20000");
             Engine.Run(connection, "CREATE TABLE IF NOT EXISTS __procedures (name TEXT PRIMARY KEY COLLATE NOCASE, definition TEXT)");
@@ -1009,7 +1014,7 @@ namespace SqlServerStandIn
                 }
                 else if (parts.Count == 3 && _catalog.Find(parts[0]) != Database)
                 {
-                    throw new SqlError(208, 16, string.Format("Invalid object name '{0}'.", string.Join(".", parts)));
+                    sql.Append('[').Append(Attach(parts[0], string.Join(".", parts))).Append("].[").Append(last).Append(']');
                 }
                 else
                 {
@@ -1034,6 +1039,25 @@ namespace SqlServerStandIn
                 return;
             }
             sql.Append(first.Kind == Kind.Text ? Literal(first.Text) : first.Text);
+        }
+
+        /// <summary>Another database, for a three-part name: attached to this connection under its name.</summary>
+        private string Attach(string database, string objectName)
+        {
+            string name = _catalog.Find(database);
+            if (name == null)
+            {
+                throw new SqlError(208, 16, string.Format("Invalid object name '{0}'.", objectName));
+            }
+            if (Convert.ToInt64(Scalar("COUNT(*) FROM pragma_database_list WHERE name = " + Literal(name))) == 0)
+            {
+                if (_inTransaction)
+                {
+                    throw new SqlError(50000, 16, string.Format("Database '{0}' cannot be reached inside a transaction on this server.", name));
+                }
+                Run(_connection, string.Format("ATTACH DATABASE {0} AS [{1}]", Literal(_catalog.PathOf(name)), name));
+            }
+            return name;
         }
 
         private void EmitCall(string name, List<Token> t, int from, int to, Scope scope, StringBuilder sql)
