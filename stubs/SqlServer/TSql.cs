@@ -950,7 +950,7 @@ namespace SqlServerStandIn
             if (first.Kind == Kind.Text) { return true; }
             if (first.Kind == Kind.Variable)
             {
-                return first.Text.StartsWith("@@") ? !first.Is("@@ROWCOUNT") : scope.Variables.TryGetValue(first.Text, out value) && value is string;
+                return first.Text.StartsWith("@@") ? !string.Equals(first.Text, "@@ROWCOUNT", StringComparison.OrdinalIgnoreCase) : scope.Variables.TryGetValue(first.Text, out value) && value is string;
             }
             if (first.Kind == Kind.Word && unit[1] - unit[0] > 1 && t[unit[1] - 1].IsOp(")"))
             {
