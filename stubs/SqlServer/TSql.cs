@@ -549,12 +549,6 @@ namespace SqlServerStandIn
 
         public void Execute(string sql, Dictionary<string, object> parameters, IResults results)
         {
-            Run(_connection, "DELETE FROM temp.sysdatabases");
-            string[] names = _catalog.Names;
-            for (int i = 0; i < names.Length; i++)
-            {
-                Run(_connection, string.Format("INSERT INTO temp.sysdatabases VALUES ({0}, {1})", Literal(names[i]), i + 1));
-            }
             Scope scope = new Scope();
             if (parameters != null)
             {
@@ -994,19 +988,18 @@ namespace SqlServerStandIn
                     if (t[i].IsName) { parts.Add(t[i].Text); }
                     else if (i > s && t[i - 1].IsOp(".")) { parts.Add(""); }
                 }
-                if (parts.Count == 1)
+                string last = parts[parts.Count - 1];
+                if (string.Equals(last, "sysdatabases", StringComparison.OrdinalIgnoreCase))
+                {
+                    sql.Append(Databases());
+                }
+                else if (parts.Count == 1)
                 {
                     sql.Append(first.Kind == Kind.Quoted ? "[" + first.Text + "]" : first.Text);
-                    return;
                 }
-                string last = parts[parts.Count - 1];
-                if (parts.Count == 2 && string.Equals(parts[0], "sys", StringComparison.OrdinalIgnoreCase))
+                else if (parts.Count == 2 && string.Equals(parts[0], "sys", StringComparison.OrdinalIgnoreCase))
                 {
-                    sql.Append(string.Equals(last, "objects", StringComparison.OrdinalIgnoreCase) ? "temp.sys_objects" : "temp.sysdatabases");
-                }
-                else if (string.Equals(last, "sysdatabases", StringComparison.OrdinalIgnoreCase))
-                {
-                    sql.Append("temp.sysdatabases");
+                    sql.Append(string.Equals(last, "objects", StringComparison.OrdinalIgnoreCase) ? "temp.sys_objects" : Databases());
                 }
                 else if (parts.Count == 2 && !string.Equals(parts[0], "dbo", StringComparison.OrdinalIgnoreCase))
                 {
@@ -1039,6 +1032,14 @@ namespace SqlServerStandIn
                 return;
             }
             sql.Append(first.Kind == Kind.Text ? Literal(first.Text) : first.Text);
+        }
+
+        /// <summary>temp.sysdatabases, filled from the catalog when a statement names it.</summary>
+        private string Databases()
+        {
+            Run(_connection, "DELETE FROM temp.sysdatabases; INSERT INTO temp.sysdatabases VALUES "
+                + string.Join(", ", _catalog.Names.Select((name, i) => string.Format("({0}, {1})", Literal(name), i + 1))));
+            return "temp.sysdatabases";
         }
 
         /// <summary>Another database, for a three-part name: attached to this connection under its name.</summary>
@@ -1109,15 +1110,16 @@ namespace SqlServerStandIn
             {
                 return null;
             }
-            string sql = "SELECT object_id FROM temp.sys_objects WHERE name = " + Literal(parts[parts.Length - 1]) + " COLLATE NOCASE"
-                + (arguments.Length > 1 ? " AND type = " + Literal(arguments[1].Trim().ToUpperInvariant() == "PC" ? "P" : arguments[1].Trim().ToUpperInvariant()) : "");
+            string type = arguments.Length > 1 ? arguments[1].Trim().ToUpperInvariant() : null;
+            string query = "object_id FROM temp.sys_objects WHERE name = " + Literal(parts[parts.Length - 1]) + " COLLATE NOCASE"
+                + (type == null ? "" : " AND type = " + Literal(type == "PC" ? "P" : type));
             if (database == Database)
             {
-                object id = Scalar(sql.Substring("SELECT ".Length));
+                object id = Scalar(query);
                 return id is DBNull ? null : id;
             }
             using (SqliteConnection other = _catalog.Open(database))
-            using (SqliteCommand command = new SqliteCommand(sql, other))
+            using (SqliteCommand command = new SqliteCommand("SELECT " + query, other))
             {
                 return command.ExecuteScalar();
             }

@@ -239,7 +239,8 @@ namespace SqlServerStandIn
                 case 0x10:
                     return Login(message);
                 case 0x01:
-                    Run(() => _engine.Execute(Encoding.Unicode.GetString(message, SkipHeaders(message), message.Length - SkipHeaders(message)), null, this));
+                    int text = SkipHeaders(message);
+                    Run(() => _engine.Execute(Encoding.Unicode.GetString(message, text, message.Length - text), null, this));
                     return true;
                 case 0x03:
                     Rpc(message);
@@ -420,28 +421,19 @@ namespace SqlServerStandIn
                 Error(new SqlError(50000, 16, e.Message));
                 last = 0x02;
             }
-            foreach (long at in _doneStatus)
+            // Each statement's DONE says more follows (DONE_MORE), but the last one where it ends the answer.
+            bool lastEnds = !_inProc && last == 0 && _doneStatus.Count > 0;
+            for (int i = 0; i < _doneStatus.Count - (lastEnds ? 1 : 0); i++)
             {
-                _out.Position = at;
-                ushort status = (ushort)(_out.GetBuffer()[at] | (_out.GetBuffer()[at + 1] << 8));
-                _w.Write((ushort)(status | 0x01));
+                _out.GetBuffer()[_doneStatus[i]] |= 0x01;
             }
-            _out.Position = _out.Length;
             if (_inProc)
             {
                 Done(0xFE, last, 0xE0, 0);
             }
-            else if (_doneStatus.Count == 0 || last != 0)
+            else if (!lastEnds)
             {
                 Done(0xFD, last, 0, 0);
-            }
-            else
-            {
-                // The last statement's DONE ends the answer: no DONE_MORE on it.
-                _out.Position = _doneStatus[_doneStatus.Count - 1];
-                ushort status = (ushort)(_out.GetBuffer()[_out.Position] | (_out.GetBuffer()[_out.Position + 1] << 8));
-                _w.Write((ushort)(status & ~0x01));
-                _out.Position = _out.Length;
             }
             Flush();
         }
