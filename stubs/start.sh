@@ -2,8 +2,8 @@
 # Starts the configurator under Mono with its stand-ins from stubs/: on the first run the
 # installer / management console stand-in prepares the registry (configurator password "admin",
 # SQL login "sa" with password "Sql-Pass1" for both databases), and the SQL Server stand-in runs
-# on 127.0.0.1:1433 (type "localhost" as the server) for as long as the program does, its data
-# seeded on the first run. Without a display it runs in Xvfb.
+# on port 1433 (choose the machine's name or type "localhost" as the server) for as long as the
+# program does, its data seeded on the first run. Without a display it runs in Xvfb.
 # MONO_REGISTRY_PATH and MONO_EVENTLOG_TYPE may point the registry and the event log elsewhere.
 set -euo pipefail
 cd "$(dirname "$0")/.."

@@ -1,6 +1,6 @@
-// Stand-in for SQL Server: a small TDS server on 127.0.0.1 that hands the SQL work to SQLite
-// (TSql.cs) and answers the SQL Server Browser protocol (UDP) for its one instance. No
-// encryption: a client asking for Encrypt=True is refused by the client itself.
+// Stand-in for SQL Server: a small TDS server on all of the machine's addresses that hands the
+// SQL work to SQLite (TSql.cs) and answers the SQL Server Browser protocol (UDP) for its one
+// instance. No encryption: a client asking for Encrypt=True is refused by the client itself.
 // Usage: SqlServer.exe [--port 1433] [--browser-port 1434] [--data <folder>] [--seed <script>]
 //                      [--login <name>:<password>]...
 using System;
@@ -41,7 +41,7 @@ namespace SqlServerStandIn
             }
             using (TdsServer server = new TdsServer(port, browserPort, data, seed, logins))
             {
-                Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:{0}, data in {1}", server.Port, Path.GetFullPath(data));
+                Console.WriteLine("SQL Server stand-in listening on port {0}, data in {1}", server.Port, Path.GetFullPath(data));
                 Thread.Sleep(Timeout.Infinite);
             }
             return 0;
@@ -61,13 +61,13 @@ namespace SqlServerStandIn
         {
             Logins = new Dictionary<string, string>(logins, StringComparer.OrdinalIgnoreCase);
             Catalog = new Catalog(dataFolder, seedScript, Logins);
-            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener = new TcpListener(IPAddress.Any, port);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             new Thread(Accept) { IsBackground = true }.Start();
             if (browserPort >= 0)
             {
-                _browser = new UdpClient(new IPEndPoint(IPAddress.Loopback, browserPort));
+                _browser = new UdpClient(new IPEndPoint(IPAddress.Any, browserPort));
                 BrowserPort = ((IPEndPoint)_browser.Client.LocalEndPoint).Port;
                 new Thread(Browse) { IsBackground = true }.Start();
             }

@@ -211,9 +211,12 @@ namespace MobileSchedulerConfigurator.Tests
         [Fact]
         public void Server_list_comes_from_the_sql_browser()
         {
-            DataRow server = new DatabaseManager(AuthType.SQL).GetServerList().Rows.Cast<DataRow>().Single();
+            DatabaseManager manager = new DatabaseManager(AuthType.SQL);
+            DataRow server = manager.GetServerList().Rows.Cast<DataRow>().Single();
             Assert.Equal(Environment.MachineName, server["Name"]);
             Assert.Equal("", server["Instance"]);
+            Assert.Equal(new[] { "MAG_CENTRALA", "MAG_ODDZIAL" },
+                manager.GetDatabaseListOrThrow(server["Name"] + "," + _sql.Port, DatabaseManager.DataBaseType.Central).Rows.Cast<DataRow>().Select(r => (string)r["DBName"]));
         }
 
         [Fact]
