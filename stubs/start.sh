@@ -14,8 +14,12 @@ export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$state/registry}"
 export MONO_EVENTLOG_TYPE="${MONO_EVENTLOG_TYPE:-local:$state/eventlog}"
 mono stubs/Installer/bin/Debug/net48/Installer.exe sa Sql-Pass1 sa Sql-Pass1 admin
 mkdir -p "$state"
+# Windows sign-in stand-in: gss-ntlmssp signs the user in as WORKGROUP\<user> from this file,
+# and the SQL Server stand-in has a Windows login for that user.
+export NTLM_USER_FILE="$state/ntlm-users"
+echo "WORKGROUP:$(id -un):Win-Pass1" > "$NTLM_USER_FILE"
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe --data "$state/sql" --login sa:Sql-Pass1 --login erpliteuser:Erp-Pass1 \
-    > "$state/sqlserver.log" 2>&1 &
+    --windows-login "WORKGROUP\\$(id -un)" > "$state/sqlserver.log" 2>&1 &
 sql=$!
 trap 'kill $sql' EXIT
 program=001_MobileSchedulerConfigurator/bin/Debug/net48/MobileSchedulerConfigurator.exe

@@ -2,7 +2,10 @@
 // SQL work to SQLite (TSql.cs) and answers the SQL Server Browser protocol (UDP) for its one
 // instance. No encryption: a client asking for Encrypt=True is refused by the client itself.
 // Usage: SqlServer.exe [--port 1433] [--browser-port 1434] [--data <folder>] [--seed <script>]
-//                      [--login <name>:<password>]...
+//                      [--login <name>:<password>]... [--windows-login <DOMAIN\user>]...
+// A Windows login (integrated security) goes through SPNEGO with NTLM and is let in when its
+// DOMAIN\user was given with --windows-login. It stands in for the Windows sign-in, not for its
+// security: the NTLM response, and so the password, is not checked.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +25,7 @@ namespace SqlServerStandIn
             string data = "data";
             string seed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.sql");
             Dictionary<string, string> logins = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            List<string> windowsLogins = new List<string>();
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -34,12 +38,13 @@ namespace SqlServerStandIn
                         string[] login = args[i + 1].Split(new[] { ':' }, 2);
                         logins[login[0]] = login[1];
                         break;
+                    case "--windows-login": windowsLogins.Add(args[i + 1]); break;
                     default:
                         Console.Error.WriteLine("Unknown argument " + args[i]);
                         return 2;
                 }
             }
-            using (TdsServer server = new TdsServer(port, browserPort, data, seed, logins))
+            using (TdsServer server = new TdsServer(port, browserPort, data, seed, logins, windowsLogins))
             {
                 Console.WriteLine("SQL Server stand-in listening on port {0}, data in {1}", server.Port, Path.GetFullPath(data));
                 Thread.Sleep(Timeout.Infinite);
@@ -55,11 +60,14 @@ namespace SqlServerStandIn
         private readonly UdpClient _browser;
         internal readonly Catalog Catalog;
         internal readonly Dictionary<string, string> Logins;
+        internal readonly HashSet<string> WindowsLogins;
 
         /// <summary>Port 0 takes a free port; a negative browser port answers no browser requests.</summary>
-        public TdsServer(int port, int browserPort, string dataFolder, string seedScript, IDictionary<string, string> logins)
+        public TdsServer(int port, int browserPort, string dataFolder, string seedScript, IDictionary<string, string> logins,
+            IEnumerable<string> windowsLogins = null)
         {
             Logins = new Dictionary<string, string>(logins, StringComparer.OrdinalIgnoreCase);
+            WindowsLogins = new HashSet<string>(windowsLogins ?? new string[0], StringComparer.OrdinalIgnoreCase);
             Catalog = new Catalog(dataFolder, seedScript, Logins);
             _listener = new TcpListener(IPAddress.Any, port);
             _listener.Start();
@@ -137,6 +145,7 @@ namespace SqlServerStandIn
         private readonly List<long> _doneStatus = new List<long>();
         private Engine _engine;
         private string _loginDatabase;
+        private string _windowsLoginDatabase;
         private bool _inProc;
         private long _transaction;
 
@@ -238,6 +247,8 @@ namespace SqlServerStandIn
                     return true;
                 case 0x10:
                     return Login(message);
+                case 0x11:
+                    return _windowsLoginDatabase != null && WindowsLogin(message);
                 case 0x01:
                     int text = SkipHeaders(message);
                     Run(() => _engine.Execute(Encoding.Unicode.GetString(message, text, message.Length - text), null, this));
@@ -278,15 +289,48 @@ namespace SqlServerStandIn
             {
                 database = "master";
             }
+            if ((m[25] & 0x80) != 0)
+            {
+                // Integrated security: the SPNEGO token carries an NTLM NEGOTIATE; it is answered
+                // with a CHALLENGE, and the client's AUTHENTICATE comes in an SSPI message (0x11).
+                _windowsLoginDatabase = database;
+                int negotiate = Ntlm.Find(m, BitConverter.ToUInt16(m, 78), BitConverter.ToUInt16(m, 80), 1);
+                byte[] token = Ntlm.SpnegoChallenge(negotiate < 0 ? 0 : BitConverter.ToUInt32(m, negotiate + 12));
+                _w.Write((byte)0xED);
+                _w.Write((ushort)token.Length);
+                _w.Write(token);
+                Flush();
+                return true;
+            }
 
             string expected;
             if (!_server.Logins.TryGetValue(user, out expected) || expected != Encoding.Unicode.GetString(password))
             {
-                Error(new SqlError(18456, 14, string.Format("Login failed for user '{0}'.", user)));
-                Done(0xFD, 0x02, 0, 0);
-                Flush();
-                return false;
+                return LoginFailed(user);
             }
+            return LoggedIn(database);
+        }
+
+        private bool WindowsLogin(byte[] m)
+        {
+            string user = Ntlm.AuthenticatedUser(m);
+            if (user == null || !_server.WindowsLogins.Contains(user))
+            {
+                return LoginFailed(user);
+            }
+            return LoggedIn(_windowsLoginDatabase);
+        }
+
+        private bool LoginFailed(string user)
+        {
+            Error(new SqlError(18456, 14, string.Format("Login failed for user '{0}'.", user)));
+            Done(0xFD, 0x02, 0, 0);
+            Flush();
+            return false;
+        }
+
+        private bool LoggedIn(string database)
+        {
             string name = _server.Catalog.Find(database);
             if (name == null)
             {
@@ -575,6 +619,102 @@ namespace SqlServerStandIn
             }
             while (at < data.Length);
             _stream.Flush();
+        }
+    }
+
+    /// <summary>
+    /// The server's side of NTLM inside SPNEGO, as far as a Windows login needs it: the CHALLENGE
+    /// and the user named in the AUTHENTICATE. The response to the challenge is not verified.
+    /// </summary>
+    internal static class Ntlm
+    {
+        private static readonly byte[] Signature = Encoding.ASCII.GetBytes("NTLMSSP\0");
+        private static readonly byte[] MechanismOid = { 0x06, 0x0A, 0x2B, 0x06, 0x01, 0x04, 0x01, 0x82, 0x37, 0x02, 0x02, 0x0A };
+
+        /// <summary>Where the NTLM message of the given type starts within data[at, at + length), or -1.</summary>
+        public static int Find(byte[] data, int at, int length, int type)
+        {
+            for (int i = at; i + 12 <= at + length && i + 12 <= data.Length; i++)
+            {
+                int j = 0;
+                while (j < Signature.Length && data[i + j] == Signature[j]) { j++; }
+                if (j == Signature.Length && BitConverter.ToInt32(data, i + 8) == type) { return i; }
+            }
+            return -1;
+        }
+
+        /// <summary>SPNEGO NegTokenResp: accept-incomplete, NTLMSSP, and a CHALLENGE for the client's flags.</summary>
+        public static byte[] SpnegoChallenge(uint clientFlags)
+        {
+            // UNICODE, NTLM, TARGET_TYPE_DOMAIN and TARGET_INFO; no OEM, DATAGRAM or LM_KEY.
+            uint flags = (clientFlags & ~0x000030C2u) | 0x00810201u;
+            byte[] domain = Encoding.Unicode.GetBytes(Environment.UserDomainName.ToUpperInvariant());
+            byte[] computer = Encoding.Unicode.GetBytes(Environment.MachineName.ToUpperInvariant());
+            MemoryStream info = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(info);
+            foreach (KeyValuePair<ushort, byte[]> pair in new[]
+            {
+                new KeyValuePair<ushort, byte[]>(2, domain), new KeyValuePair<ushort, byte[]>(1, computer),
+                new KeyValuePair<ushort, byte[]>(4, domain), new KeyValuePair<ushort, byte[]>(3, computer),
+                new KeyValuePair<ushort, byte[]>(7, BitConverter.GetBytes(DateTime.UtcNow.ToFileTimeUtc())),
+                new KeyValuePair<ushort, byte[]>(0, new byte[0]),
+            })
+            {
+                w.Write(pair.Key);
+                w.Write((ushort)pair.Value.Length);
+                w.Write(pair.Value);
+            }
+            byte[] challenge = new byte[8];
+            new Random().NextBytes(challenge);
+            MemoryStream message = new MemoryStream();
+            w = new BinaryWriter(message);
+            w.Write(Signature);
+            w.Write(2);
+            WriteField(w, domain.Length, 56);
+            w.Write(flags);
+            w.Write(challenge);
+            w.Write(0L);
+            WriteField(w, (int)info.Length, 56 + domain.Length);
+            w.Write(new byte[] { 10, 0, 0x63, 0x45, 0, 0, 0, 15 });
+            w.Write(domain);
+            w.Write(info.ToArray());
+
+            byte[] state = { 0xA0, 0x03, 0x0A, 0x01, 0x01 };
+            byte[] mechanism = Der(0xA1, MechanismOid);
+            byte[] token = Der(0xA2, Der(0x04, message.ToArray()));
+            byte[] sequence = new byte[state.Length + mechanism.Length + token.Length];
+            state.CopyTo(sequence, 0);
+            mechanism.CopyTo(sequence, state.Length);
+            token.CopyTo(sequence, state.Length + mechanism.Length);
+            return Der(0xA1, Der(0x30, sequence));
+        }
+
+        /// <summary>DOMAIN\user of the NTLM AUTHENTICATE in an SSPI message, or null without one.</summary>
+        public static string AuthenticatedUser(byte[] m)
+        {
+            int at = Find(m, 0, m.Length, 3);
+            if (at < 0) { return null; }
+            Encoding text = (BitConverter.ToUInt32(m, at + 60) & 1) != 0 ? Encoding.Unicode : Encoding.ASCII;
+            Func<int, string> field = f => text.GetString(m, at + BitConverter.ToInt32(m, at + f + 4), BitConverter.ToUInt16(m, at + f));
+            return field(28) + "\\" + field(36);
+        }
+
+        private static void WriteField(BinaryWriter w, int length, int offset)
+        {
+            w.Write((ushort)length);
+            w.Write((ushort)length);
+            w.Write(offset);
+        }
+
+        private static byte[] Der(byte tag, byte[] content)
+        {
+            byte[] length = content.Length < 0x80 ? new[] { (byte)content.Length }
+                : content.Length < 0x100 ? new byte[] { 0x81, (byte)content.Length } : new byte[] { 0x82, (byte)(content.Length >> 8), (byte)content.Length };
+            byte[] der = new byte[1 + length.Length + content.Length];
+            der[0] = tag;
+            length.CopyTo(der, 1);
+            content.CopyTo(der, 1 + length.Length);
+            return der;
         }
     }
 

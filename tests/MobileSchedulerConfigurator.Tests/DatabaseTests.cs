@@ -46,14 +46,15 @@ namespace MobileSchedulerConfigurator.Tests
             }
         }
 
-        private static TdsServer StartSql(string folder, string password, bool erpliteuser = true)
+        private static TdsServer StartSql(string folder, string password, bool erpliteuser = true, string windowsLogin = null)
         {
             Dictionary<string, string> logins = new Dictionary<string, string> { { TestEnvironment.SqlLogin, password } };
             if (erpliteuser)
             {
                 logins.Add("erpliteuser", "erp");
             }
-            return new TdsServer(0, 0, folder, Path.Combine(Path.GetDirectoryName(typeof(TdsServer).Assembly.Location), "seed.sql"), logins);
+            return new TdsServer(0, 0, folder, Path.Combine(Path.GetDirectoryName(typeof(TdsServer).Assembly.Location), "seed.sql"), logins,
+                windowsLogin == null ? null : new[] { windowsLogin });
         }
 
         private object Query(string database, string sql)
@@ -232,6 +233,30 @@ namespace MobileSchedulerConfigurator.Tests
             {
                 DataBases.SetUserErpliteuser("localhost," + other.Port);
                 Assert.Contains("Cannot alter the login 'erpliteuser'", Assert.Single(answer.Seen));
+            }
+        }
+
+        [Fact]
+        public void Windows_login_lists_databases_and_reads_versions_and_an_unknown_windows_user_is_refused()
+        {
+            // The Windows sign-in stand-in's user, from the file that run.sh writes for gss-ntlmssp.
+            string[] signIn = File.ReadAllLines(Environment.GetEnvironmentVariable("NTLM_USER_FILE"))[0].Split(':');
+            string windowsUser = signIn[0] + "\\" + signIn[1];
+            DatabaseManager manager = new DatabaseManager(AuthType.Domain);
+            using (TdsServer windows = StartSql(_folder + "-windows", TestEnvironment.SqlPassword, windowsLogin: windowsUser))
+            {
+                string server = "localhost," + windows.Port;
+                Assert.Equal(new[] { "MAG_CENTRALA", "MAG_ODDZIAL" },
+                    manager.GetDatabaseListOrThrow(server, DatabaseManager.DataBaseType.Central).Rows.Cast<DataRow>().Select(r => (string)r["DBName"]));
+                DataBases bases = new DataBases { SqlAccess = AuthType.Domain };
+                DatabaseVersionInfo info = bases.GetDatabaseVersionInfo(server, "MAG_CENTRALA", "MOBILE_CENTRALA", false, false);
+                Assert.True(info.IsAvailable, info.ReadError);
+                Assert.Equal("9002", info.MobileStructureVersion);
+            }
+            using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
+            {
+                Assert.Null(manager.GetDatabaseList(_server, DatabaseManager.DataBaseType.Central));
+                Assert.Contains("Login failed for user '" + windowsUser + "'", Assert.Single(answer.Seen));
             }
         }
 
