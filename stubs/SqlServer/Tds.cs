@@ -650,43 +650,42 @@ namespace SqlServerStandIn
             uint flags = (clientFlags & ~0x000030C2u) | 0x00810201u;
             byte[] domain = Encoding.Unicode.GetBytes(Environment.UserDomainName.ToUpperInvariant());
             byte[] computer = Encoding.Unicode.GetBytes(Environment.MachineName.ToUpperInvariant());
-            MemoryStream info = new MemoryStream();
-            BinaryWriter w = new BinaryWriter(info);
-            foreach (KeyValuePair<ushort, byte[]> pair in new[]
+            MemoryStream infoStream = new MemoryStream();
+            BinaryWriter info = new BinaryWriter(infoStream);
+            Action<ushort, byte[]> pair = (id, value) =>
             {
-                new KeyValuePair<ushort, byte[]>(2, domain), new KeyValuePair<ushort, byte[]>(1, computer),
-                new KeyValuePair<ushort, byte[]>(4, domain), new KeyValuePair<ushort, byte[]>(3, computer),
-                new KeyValuePair<ushort, byte[]>(7, BitConverter.GetBytes(DateTime.UtcNow.ToFileTimeUtc())),
-                new KeyValuePair<ushort, byte[]>(0, new byte[0]),
-            })
-            {
-                w.Write(pair.Key);
-                w.Write((ushort)pair.Value.Length);
-                w.Write(pair.Value);
-            }
+                info.Write(id);
+                info.Write((ushort)value.Length);
+                info.Write(value);
+            };
+            pair(2, domain);
+            pair(1, computer);
+            pair(4, domain);
+            pair(3, computer);
+            pair(7, BitConverter.GetBytes(DateTime.UtcNow.ToFileTimeUtc()));
+            pair(0, new byte[0]);
             byte[] challenge = new byte[8];
             new Random().NextBytes(challenge);
-            MemoryStream message = new MemoryStream();
-            w = new BinaryWriter(message);
-            w.Write(Signature);
-            w.Write(2);
-            WriteField(w, domain.Length, 56);
-            w.Write(flags);
-            w.Write(challenge);
-            w.Write(0L);
-            WriteField(w, (int)info.Length, 56 + domain.Length);
-            w.Write(new byte[] { 10, 0, 0x63, 0x45, 0, 0, 0, 15 });
-            w.Write(domain);
-            w.Write(info.ToArray());
+            MemoryStream messageStream = new MemoryStream();
+            BinaryWriter message = new BinaryWriter(messageStream);
+            message.Write(Signature);
+            message.Write(2);
+            WriteField(message, domain.Length, 56);
+            message.Write(flags);
+            message.Write(challenge);
+            message.Write(0L);
+            WriteField(message, (int)infoStream.Length, 56 + domain.Length);
+            message.Write(new byte[] { 10, 0, 0x63, 0x45, 0, 0, 0, 15 });
+            message.Write(domain);
+            message.Write(infoStream.ToArray());
 
-            byte[] state = { 0xA0, 0x03, 0x0A, 0x01, 0x01 };
+            MemoryStream sequence = new MemoryStream();
+            sequence.Write(new byte[] { 0xA0, 0x03, 0x0A, 0x01, 0x01 }, 0, 5); // negState accept-incomplete
             byte[] mechanism = Der(0xA1, MechanismOid);
-            byte[] token = Der(0xA2, Der(0x04, message.ToArray()));
-            byte[] sequence = new byte[state.Length + mechanism.Length + token.Length];
-            state.CopyTo(sequence, 0);
-            mechanism.CopyTo(sequence, state.Length);
-            token.CopyTo(sequence, state.Length + mechanism.Length);
-            return Der(0xA1, Der(0x30, sequence));
+            sequence.Write(mechanism, 0, mechanism.Length);
+            byte[] token = Der(0xA2, Der(0x04, messageStream.ToArray()));
+            sequence.Write(token, 0, token.Length);
+            return Der(0xA1, Der(0x30, sequence.ToArray()));
         }
 
         /// <summary>DOMAIN\user of the NTLM AUTHENTICATE in an SSPI message, or null without one.</summary>
