@@ -1,8 +1,10 @@
 // Stand-in for WMI (System.Management), which throws NotImplementedException under Mono: only
 // Win32_Service's StartName and its Change method, over the service's registry key
-// HKLM\SYSTEM\CurrentControlSet\Services\<name> (value ObjectName).
+// HKLM\SYSTEM\CurrentControlSet\Services\<name> (value ObjectName), under the same lock as
+// the ServiceController stand-in.
 using System;
 using System.Collections.Generic;
+using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
@@ -76,6 +78,7 @@ namespace System.Management
 
         public object GetPropertyValue(string propertyName)
         {
+            lock (ServiceController.RegistryLock)
             using (RegistryKey key = OpenService(false))
             {
                 return string.Equals(propertyName, "StartName", StringComparison.OrdinalIgnoreCase) ? key.GetValue("ObjectName") : key.GetValue(propertyName);
@@ -84,7 +87,10 @@ namespace System.Management
 
         public ManagementBaseObject GetMethodParameters(string methodName)
         {
-            OpenService(false).Close();
+            lock (ServiceController.RegistryLock)
+            {
+                OpenService(false).Close();
+            }
             return new ManagementBaseObject();
         }
 
@@ -96,6 +102,7 @@ namespace System.Management
                 throw new ManagementException("Method not found");
             }
             ManagementBaseObject result = new ManagementBaseObject();
+            lock (ServiceController.RegistryLock)
             using (RegistryKey key = OpenService(true))
             {
                 string startName = inParameters["StartName"] as string;

@@ -3,7 +3,8 @@
 // HKLM\SYSTEM\CurrentControlSet\Services\<name> (DisplayName, ObjectName, Start, and the Status
 // this stand-in keeps), so every process on the machine sees the same state. Starting or stopping
 // a service writes its entry to the Application event log under the service's name, as a
-// Windows service does.
+// Windows service does. Mono's registry is not safe when two threads open and close the same
+// key at once, so every use of a service's key holds RegistryLock.
 using System;
 using System.Diagnostics;
 using Microsoft.Win32;
@@ -31,6 +32,7 @@ namespace System.ServiceProcess
     public class ServiceController : IDisposable
     {
         internal const string ServicesKey = @"SYSTEM\CurrentControlSet\Services\";
+        internal static readonly object RegistryLock = new object();
         private const int DisabledStart = 4;
         private readonly string _name;
         private ServiceControllerStatus? _status;
@@ -47,12 +49,12 @@ namespace System.ServiceProcess
 
         public string ServiceName
         {
-            get { using (OpenKey(false)) { return _name; } }
+            get { lock (RegistryLock) using (OpenKey(false)) { return _name; } }
         }
 
         public string DisplayName
         {
-            get { using (RegistryKey key = OpenKey(false)) { return Convert.ToString(key.GetValue("DisplayName", _name)); } }
+            get { lock (RegistryLock) using (RegistryKey key = OpenKey(false)) { return Convert.ToString(key.GetValue("DisplayName", _name)); } }
         }
 
         public ServiceControllerStatus Status
@@ -61,6 +63,7 @@ namespace System.ServiceProcess
             {
                 if (!_status.HasValue)
                 {
+                    lock (RegistryLock)
                     using (RegistryKey key = OpenKey(false))
                     {
                         _status = (ServiceControllerStatus)Convert.ToInt32(key.GetValue("Status", (int)ServiceControllerStatus.Stopped));
@@ -72,6 +75,7 @@ namespace System.ServiceProcess
 
         public void Start()
         {
+            lock (RegistryLock)
             using (RegistryKey key = OpenKey(true))
             {
                 if (Convert.ToInt32(key.GetValue("Start", 3)) == DisabledStart)
@@ -88,6 +92,7 @@ namespace System.ServiceProcess
 
         public void Stop()
         {
+            lock (RegistryLock)
             using (RegistryKey key = OpenKey(true))
             {
                 if (Convert.ToInt32(key.GetValue("Status", (int)ServiceControllerStatus.Stopped)) == (int)ServiceControllerStatus.Stopped)
