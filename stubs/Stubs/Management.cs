@@ -117,7 +117,7 @@ namespace System.Management
 
         private RegistryKey OpenService(bool writable)
         {
-            RegistryKey key = _serviceName == null ? null : Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + _serviceName, writable);
+            RegistryKey key = _serviceName == null ? null : Registry.LocalMachine.OpenSubKey(ServiceController.ServicesKey + _serviceName, writable);
             if (key == null)
             {
                 throw new ManagementException("Not found ");
