@@ -50,9 +50,10 @@ namespace MineLix
 				}
 				else
 				{
-					// CreateSubKey always opens for writing, so canWriteToRegistry only matters
-					// when not creating.
-					registryKey = Registry.LocalMachine.CreateSubKey($"{_registryString}\\{subKey}");
+					// An existing key opens with the access asked for; CreateSubKey, which always
+					// opens for writing, is used only when the key is missing.
+					registryKey = Registry.LocalMachine.OpenSubKey($"{_registryString}\\{subKey}", canWriteToRegistry)
+						?? Registry.LocalMachine.CreateSubKey($"{_registryString}\\{subKey}");
 				}
 
 				if (registryKey == null)
@@ -82,10 +83,12 @@ namespace MineLix
 		{
 			try
 			{
-				RegistryKey registry = OpenRegistry(subKey, true, true);
-				registry.SetValue(name, value, valueKind);
-				// Closes the key that was opened here, because SaveToRegistry owns it.
-				registry.Close();
+				// Closes the key that was opened here, because SaveToRegistry owns it, also when
+				// the write fails.
+				using (RegistryKey registry = OpenRegistry(subKey, true, true))
+				{
+					registry.SetValue(name, value, valueKind);
+				}
 			}
 			catch (Exception ex)
 			{

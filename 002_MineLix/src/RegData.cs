@@ -66,7 +66,11 @@ namespace MineLix
 		{
 			// OpenRegistry is called without create, so a missing "Data" key throws
 			// RegConnectionEx; only a missing value yields null.
-			object registryData = RegConnection.OpenRegistry(_subKey, false, false).GetValue(keyName);
+			object registryData;
+			using (var registry = RegConnection.OpenRegistry(_subKey, false, false))
+			{
+				registryData = registry.GetValue(keyName);
+			}
 
 			if (registryData != null)
 			{

@@ -27,6 +27,7 @@ namespace MineLix
 			// empty table instead of an exception.
 			if (dbLists.SubKeyCount == 0)
 			{
+				dbLists.Close();
 				return dbTable;
 			}
 
@@ -73,7 +74,12 @@ namespace MineLix
 				catch
 				{
 				}
+				finally
+				{
+					subKey?.Close();
+				}
 			}
+			dbLists.Close();
 
 			dbTable.AcceptChanges();
 
@@ -82,16 +88,19 @@ namespace MineLix
 
 		public static string GetDataBaseSetting(string uniqueId)
 		{
-			RegistryKey dbLists = RegConnection.OpenRegistry("DBList", true, false);
-
-			if (dbLists.SubKeyCount == 0)
+			using (RegistryKey dbLists = RegConnection.OpenRegistry("DBList", true, false))
 			{
-				return String.Empty;
-			}
+				if (dbLists.SubKeyCount == 0)
+				{
+					return String.Empty;
+				}
 
-			// Throws NullReferenceException if the profile or its "Settings" value is missing; an
-			// empty list returns an empty string instead.
-			return dbLists.OpenSubKey(uniqueId).GetValue("Settings").ToString();
+				// A missing profile or "Settings" value gives an empty string, as an empty list does.
+				using (RegistryKey profile = dbLists.OpenSubKey(uniqueId))
+				{
+					return Convert.ToString(profile?.GetValue("Settings"));
+				}
+			}
 		}
 
 		public static string CreateDataBaseSetting(string uniqueId)
@@ -100,7 +109,8 @@ namespace MineLix
 
 			// CreateSubKey opens an existing key, so a duplicate id leaves the old profile
 			// untouched.
-			dbLists.CreateSubKey(uniqueId);
+			dbLists.CreateSubKey(uniqueId).Close();
+			dbLists.Close();
 
 			return String.Empty;
 		}
@@ -109,7 +119,11 @@ namespace MineLix
 		{
 			RegistryKey dbLists = RegConnection.OpenRegistry("DBList", true, true);
 
-			dbLists.OpenSubKey(uniqueId, true).SetValue("Settings", value);
+			using (RegistryKey profile = dbLists.OpenSubKey(uniqueId, true))
+			{
+				profile.SetValue("Settings", value);
+			}
+			dbLists.Close();
 		}
 
 		public static void CreateIntegration(string uniqueId,
@@ -120,7 +134,8 @@ namespace MineLix
 											bool trustCert)
 		{
 			// Reusing an existing id overwrites that profile's values in place.
-			RegistryKey newIntegration = RegConnection.OpenRegistry("DBList", true, true).CreateSubKey(uniqueId);
+			RegistryKey dbLists = RegConnection.OpenRegistry("DBList", true, true);
+			RegistryKey newIntegration = dbLists.CreateSubKey(uniqueId);
 			RegData registryOperator = new RegData("Data");
 			string encryptString = encrypt ? "true" : "false";
 			string trustCertString = trustCert ? "true" : "false";
@@ -132,6 +147,8 @@ namespace MineLix
 			newIntegration.SetValue("Status", "1", RegistryValueKind.String);
 			newIntegration.SetValue("Encrypt", VerDataCon.SetCryptData(encryptString, registryOperator.GetKey(), registryOperator.GetKeySec()), RegistryValueKind.Binary);
 			newIntegration.SetValue("TrustCert", VerDataCon.SetCryptData(trustCertString, registryOperator.GetKey(), registryOperator.GetKeySec()), RegistryValueKind.Binary);
+			newIntegration.Close();
+			dbLists.Close();
 		}
 
 		public static void DeleteIntegration(string uniqueId)
@@ -141,6 +158,7 @@ namespace MineLix
 			// Passing false means deleting an unknown id does nothing; a profile with its own
 			// subkeys throws instead.
 			dbLists.DeleteSubKey(uniqueId, false);
+			dbLists.Close();
 		}
 		#endregion
 	}

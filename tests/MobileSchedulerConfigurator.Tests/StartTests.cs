@@ -129,6 +129,7 @@ namespace MobileSchedulerConfigurator.Tests
                 Assert.Equal("MOBILE", row["mobileBaseName"]);
                 Assert.Equal(true, row["encrypt"]);
                 Assert.Equal(false, row["trustCert"]);
+                Assert.Equal("", MineLix.RegDataBaseManager.GetDataBaseSetting("9901"));
             }
             finally
             {
