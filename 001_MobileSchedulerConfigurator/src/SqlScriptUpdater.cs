@@ -55,11 +55,16 @@ public class SqlScriptUpdater
 
     /// <summary>
     /// Skips the version check. The progressUI is optional; without it the batches run with no
-    /// progress display.
+    /// progress display. A script that fails the check throws, after the check's own dialog.
     /// </summary>
     public void ExecuteFromString(string script, CALLENOR.IntegrationLibrary.Controls.IProgressUI progressUI = null)
     {
-        if (!ValidateSqlSyntax(script)) return;
+        if (!ValidateSqlSyntax(script))
+        {
+            var rejected = new InvalidOperationException("Skrypt nie przeszedł kontroli składni.");
+            rejected.Data[ScriptExecutionErrorShownKey] = true;
+            throw rejected;
+        }
 
         if (progressUI != null)
         {
@@ -231,14 +236,17 @@ public class SqlScriptUpdater
         }
 
         string cleanedSql = System.Text.RegularExpressions.Regex.Replace(sql, @"/\*.*?\*/", "", System.Text.RegularExpressions.RegexOptions.Singleline);
+        // String literals and quoted names are emptied, their line breaks kept, so a "go" or "--" in
+        // them is not read as code. Line comments are matched too, only so that they stay as they are.
+        cleanedSql = System.Text.RegularExpressions.Regex.Replace(cleanedSql, @"--[^\r\n]*|'(?:[^']|'')*'|\[[^\]]*\]|""[^""]*""",
+            m => m.Value.StartsWith("--") ? m.Value : System.Text.RegularExpressions.Regex.Replace(m.Value, @"[^\r\n]", ""));
         
         var lines = cleanedSql.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
         for (int i = 0; i < lines.Length; i++)
         {
             string line = lines[i];
             var commentSplit = line.Split(new[] { "--" }, StringSplitOptions.None);
-            // Only the text before the first "--" is checked, so "GO -- note" passes. A "--"
-            // inside a string literal also cuts the line here.
+            // Only the text before the first "--" is checked, so "GO -- note" passes.
             string code = commentSplit[0];
 
             if (System.Text.RegularExpressions.Regex.IsMatch(code, @"\bGO\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
@@ -297,12 +305,12 @@ public class SqlScriptUpdater
             }
 
             // The line-comment check comes before the quote check, so an apostrophe after "--"
-            // does not start a string.
-            if (j + 1 < sql.Length && sql[j] == '-' && sql[j + 1] == '-')
+            // does not start a string. Inside a block comment neither starts anything.
+            if (openBlockComments == 0 && j + 1 < sql.Length && sql[j] == '-' && sql[j + 1] == '-')
             {
                 inSingleLineComment = true; j++; continue;
             }
-            if (sql[j] == '\'') { inString = true; continue; }
+            if (openBlockComments == 0 && sql[j] == '\'') { inString = true; continue; }
             if (j + 1 < sql.Length && sql[j] == '/' && sql[j + 1] == '*') { openBlockComments++; j++; continue; }
             
             if (j + 1 < sql.Length && sql[j] == '*' && sql[j + 1] == '/')
@@ -428,6 +436,9 @@ public class SqlScriptUpdater
                         // When GO is the last line, i equals sql.Length. lastBatchStart then
                         // passes the end, and the final-batch step below is skipped.
                         lastBatchStart = i + 1; // Nowy wsad zaczyna się od przeskoczonej linii
+                        // The next pass starts at this newline, so a GO on the very next line is
+                        // found as well.
+                        continue;
                     }
                 }
             }

@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using CALLENOR.IntegrationLibrary.Controls;
 using CALLENOR.IntegrationLibrary.SQL;
 using Microsoft.Win32;
 using SqlServerStandIn;
@@ -185,16 +186,39 @@ namespace MobileSchedulerConfigurator.Tests
         }
 
         [Fact]
+        public void Update_script_check_passes_comment_prose_and_go_in_text_and_refuses_a_misplaced_go()
+        {
+            SqlScriptUpdater updater = new SqlScriptUpdater(string.Format("Server={0};Database=MAG_CENTRALA;User ID={1};Password={2}",
+                _server, TestEnvironment.SqlLogin, TestEnvironment.SqlPassword), "test", 9002);
+            using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
+            {
+                updater.ExecuteFromString("/* the structures' version */\nUPDATE MOB_IntDbStrucVer SET IntDbStrucVer = 9002 WHERE 'go' = 'go'\nGO\n");
+                Assert.Contains("9002", Assert.Single(answer.Seen));
+            }
+            Assert.Equal(9002, Query("MAG_CENTRALA", "SELECT IntDbStrucVer FROM MOB_IntDbStrucVer"));
+
+            using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
+            {
+                Assert.Throws<InvalidOperationException>(() => updater.ExecuteFromString("UPDATE MOB_IntDbStrucVer SET IntDbStrucVer = 9003 GO\n"));
+                Assert.Contains("GO", Assert.Single(answer.Seen));
+            }
+            Assert.Equal(9002, Query("MAG_CENTRALA", "SELECT IntDbStrucVer FROM MOB_IntDbStrucVer"));
+        }
+
+        [Fact]
         public void Destroy_runs_the_actions_archives_and_removes_and_restore_stops_at_the_licence()
         {
             Create("9805", "MAG_ODDZIAL", "MOBILE_ODDZIAL");
+            // A connection whose settings never reached the registry is reported, and the others are still archived.
+            MineLix.RegDataBaseManager.CreateIntegration("9806", _server, "MAG_ODDZIAL", "MOBILE_ODDZIAL", false, false);
+            _connections.Add("9806");
             DataBases bases = new DataBases();
             bases.GetDatabases();
 
             using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
             {
                 bases.DestroySettings(null);
-                Assert.Empty(answer.Seen);
+                Assert.Contains("Brak ustawień połączenia w rejestrze", Assert.Single(answer.Seen));
             }
             Assert.Empty(new DataBases().GetDatabases().Select("UniqueId = '9805'"));
             Assert.Equal(4L, Convert.ToInt64(Query("MOBILE_ODDZIAL", "SELECT COUNT(*) FROM IntActionLog")));
@@ -274,6 +298,21 @@ namespace MobileSchedulerConfigurator.Tests
                 {
                     Assert.Null(manager.GetDatabaseList(server, DatabaseManager.DataBaseType.Mobile));
                     Assert.Single(answer.Seen);
+                }
+
+                // In the add dialog: the server typed, then the central list clicked, so Leave and
+                // Enter both ask for the lists; the message comes once.
+                using (DataBaseConnecterControl connecter = new DataBaseConnecterControl())
+                using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
+                {
+                    connecter.Init(AuthType.SQL);
+                    TestEnvironment.Field<ComboBox>(connecter, "_cmbServer").Text = server;
+                    TestEnvironment.Call(connecter, "_cmbServer_Leave", null, EventArgs.Empty);
+                    TestEnvironment.Call(connecter, "_cmbDBCentral_Enter", null, EventArgs.Empty);
+                    DialogAnswer.Until(() => !connecter.IsDatabaseListLoading);
+                    DateTime settled = DateTime.Now.AddSeconds(2);
+                    DialogAnswer.Until(() => DateTime.Now > settled);
+                    Assert.Contains("przygotowania dostępu", Assert.Single(answer.Seen));
                 }
             }
         }

@@ -31,9 +31,6 @@ namespace MobileSchedulerConfigurator.Tests
             {
                 Run("StopServiceAsync");
             }
-            // The panel leaves its ServiceManager (and so its EventLog) to a designer container it
-            // does not have; Mono's finalizer of an undisposed local event log fails at exit.
-            TestEnvironment.Field<ServiceManager>(_panel, "_serviceManager").Dispose();
             _panel.Dispose();
             _grid.Dispose();
         }

@@ -448,6 +448,7 @@ namespace MobileSchedulerConfigurator
                     }  
                     catch (Exception ex)  
                     {  
+                        sqlConn.Dispose();
                         ShowOperationError("Tworzenie konfiguracji - IntManageCentral", serverName, centralBase, ex,  
                             "Nie udało się sprawdzić aktywnego śledzenia zmian w bazie centralnej.");  
                         return false;  
@@ -467,6 +468,7 @@ namespace MobileSchedulerConfigurator
   
                         if (outObj != DBNull.Value)  
                         {  
+                            sqlConn.Dispose();
                             ShowOwnedMessage(outObj.ToString(), "Walidacja połączenia bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + "", MessageBoxButtons.OK, MessageBoxIcon.Error);  
                             return false;  
                         }  
@@ -484,6 +486,7 @@ namespace MobileSchedulerConfigurator
                         return false;  
                     }  
                 }  
+                sqlConn.Dispose();
             }  
   
             RegDataBaseManager.CreateIntegration(uniqueId, serverName, centralBase, mobileBase, encrypt, trustCert);  
@@ -567,6 +570,7 @@ namespace MobileSchedulerConfigurator
                                 ShowOperationError("Usuwanie połączenia - IntManageCentral", serverName, centralBase, ex,  
                                     "Nie udało się sprawdzić aktywnego śledzenia zmian w bazie centralnej.");  
                             }  
+                            return actionResult;
                         }  
                     }  
                     else  
@@ -1519,8 +1523,6 @@ namespace MobileSchedulerConfigurator
 
                 var data = CreateSettingsDataFromRow(row);
 
-                FillFrequenciesValues(ref data);
-
                 // show progress while database is being connected  
                 if (worker != null)  
                 {  
@@ -1529,6 +1531,10 @@ namespace MobileSchedulerConfigurator
 
                 try  
                 {  
+                    // Inside the try, so a connection with broken settings is reported and the
+                    // ones already removed are still archived below.
+                    FillFrequenciesValues(ref data);
+
                     if (IsStandaloneBestBase(data))  
                     {  
                         if (worker != null)  
@@ -2285,7 +2291,7 @@ namespace MobileSchedulerConfigurator
                     {  
                         if (serverName == sn.Replace(".", machineName).ToUpper())  
                         {  
-                            result = RowExists(serverName, mobileBase, _dtBases);  
+                            result = RowExists(sn, mobileBase, _dtBases);  
                             if (result) break;  
                         }  
                     }  
@@ -2398,6 +2404,7 @@ namespace MobileSchedulerConfigurator
 
             if (!IsCompanyExists(data, serverName, centralBase, encrypt, trustCert))  
             {  
+                connCentral.Dispose();
                 return false;  
             }  
 
@@ -2740,11 +2747,13 @@ namespace MobileSchedulerConfigurator
 
             if (dtCurrentInt != null && !EnsureNoOrphanedIntegrationSettings(connMobile, serverName, centralBase, mobileBase, encrypt, trustCert))
             {
+                connMobile.Dispose();
                 return false;
             }
 
             if (!IsCheckDBVerStructur(data, serverName, centralBase, mobileBase, encrypt, trustCert, progressUI))
             {
+                connMobile.Dispose();
                 return false;
             }  
 
@@ -2759,6 +2768,7 @@ namespace MobileSchedulerConfigurator
                 object outObj3 = myCommand3.ExecuteScalar();  
                 if (outObj3 != DBNull.Value)  
                 {  
+                    connMobile.Dispose();
                     ShowOwnedMessage(outObj3.ToString(), "Walidacja połączenia bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + "", MessageBoxButtons.OK, MessageBoxIcon.Error);  
                     return false;  
                 }  

@@ -23,10 +23,12 @@ namespace MobileSchedulerConfigurator
             string _txtPass_text = _txtPass.Text.Trim();
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Syvafen Business Solutions S.A.\MobileSchedulerConf", false);
-                byte[] tmparr = (byte[])regKey.GetValue("Psw");
+                byte[] tmparr;
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Syvafen Business Solutions S.A.\MobileSchedulerConf", false))
+                {
+                    tmparr = (byte[])regKey.GetValue("Psw");
+                }
                 string txtpsw = new ASCIIEncoding().GetString(tmparr);
-                regKey.Close();
                 if (_txtPass_text == txtpsw)
                 {
                     DialogResult = DialogResult.OK;

@@ -64,6 +64,7 @@ namespace MobileSchedulerConfigurator
             }
 
             _operation = operation;
+            DeactivateInvalidFileConfiguration = false;
             progress = new ProgressForm();
             progress.Text = "Trwa operacja integracji. Proszę czekać...";
             // Owner must be set before execute. It stays disabled until Worker_Completed

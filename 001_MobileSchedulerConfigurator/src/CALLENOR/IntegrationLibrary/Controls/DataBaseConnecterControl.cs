@@ -28,6 +28,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
         private MobileSchedulerConfigurator.DatabaseManager localDBManager;
         private string databaseListLoadErrorMessage = string.Empty;
         private bool databaseListLoading = false;
+        private string loadingServerName = string.Empty;
 
         /// <summary>
         /// Metoda uwierzytelnienia
@@ -378,7 +379,12 @@ namespace CALLENOR.IntegrationLibrary.Controls
                 return;
             }
 
+            // A load already running for this server binds the lists and the requested base itself.
+            if (databaseListLoading && serverName.Equals(loadingServerName))
+                return;
+
             databaseListLoading = true;
+            loadingServerName = serverName;
             databaseListLoadErrorMessage = string.Empty;
             this.Cursor = Cursors.WaitCursor;
             try
@@ -490,9 +496,13 @@ namespace CALLENOR.IntegrationLibrary.Controls
             finally
             {
                 // Runs on every path, including the early returns, so IsDatabaseListLoading never
-                // stays true after a load ends.
-                databaseListLoading = false;
-                this.Cursor = Cursors.Default;
+                // stays true after the last load ends. An older load for another server, still
+                // running when the server was changed, leaves the flag to the newer one.
+                if (serverName.Equals(loadingServerName))
+                {
+                    databaseListLoading = false;
+                    this.Cursor = Cursors.Default;
+                }
             }
         }
 

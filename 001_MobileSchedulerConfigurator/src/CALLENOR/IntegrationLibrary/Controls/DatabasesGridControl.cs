@@ -1170,7 +1170,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			}
 			catch (Exception exe)
 			{
-				MessageWindow.Show("SetDbPrgCodeName", "Błąd odczytu nazwy exe/n" + exe.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageWindow.Show("SetDbPrgCodeName", "Błąd odczytu nazwy exe\n" + exe.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 
 			label1.Text = "Częstotliwość zbierania informacji z tabel bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + " ";

@@ -588,11 +588,12 @@ namespace CALLENOR.IntegrationLibrary.Controls
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
+            if (disposing)
             {
-                components.Dispose();
-                // Disposed only together with components, i.e. only when the designer container
-                // exists.
+                if (components != null)
+                {
+                    components.Dispose();
+                }
                 if (_serviceManager != null)
                 {
                     _serviceManager.Dispose();
