@@ -58,10 +58,14 @@ namespace MobileSchedulerConfigurator.Tests
                 windowsLogin == null ? null : new[] { windowsLogin });
         }
 
+        private string ConnectionString(string database)
+        {
+            return string.Format("Server={0};Database={1};User ID={2};Password={3}", _server, database, TestEnvironment.SqlLogin, TestEnvironment.SqlPassword);
+        }
+
         private object Query(string database, string sql)
         {
-            using (SqlConnection connection = new SqlConnection(string.Format("Server={0};Database={1};User ID={2};Password={3}",
-                _server, database, TestEnvironment.SqlLogin, TestEnvironment.SqlPassword)))
+            using (SqlConnection connection = new SqlConnection(ConnectionString(database)))
             using (SqlCommand command = new SqlCommand(sql, connection))
             {
                 connection.Open();
@@ -173,7 +177,7 @@ namespace MobileSchedulerConfigurator.Tests
         [Fact]
         public void Failing_update_batch_rolls_the_whole_script_back()
         {
-            string connection = string.Format("Server={0};Database=MAG_CENTRALA;User ID={1};Password={2}", _server, TestEnvironment.SqlLogin, TestEnvironment.SqlPassword);
+            string connection = ConnectionString("MAG_CENTRALA");
             using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
             {
                 SqlException error = Assert.Throws<SqlException>(() => new SqlScriptUpdater(connection, "test", 9002).ExecuteFromString(
@@ -188,8 +192,7 @@ namespace MobileSchedulerConfigurator.Tests
         [Fact]
         public void Update_script_check_passes_comment_prose_and_go_in_text_and_refuses_a_misplaced_go()
         {
-            SqlScriptUpdater updater = new SqlScriptUpdater(string.Format("Server={0};Database=MAG_CENTRALA;User ID={1};Password={2}",
-                _server, TestEnvironment.SqlLogin, TestEnvironment.SqlPassword), "test", 9002);
+            SqlScriptUpdater updater = new SqlScriptUpdater(ConnectionString("MAG_CENTRALA"), "test", 9002);
             using (DialogAnswer answer = new DialogAnswer(DialogResult.OK))
             {
                 updater.ExecuteFromString("/* the structures' version */\nUPDATE MOB_IntDbStrucVer SET IntDbStrucVer = 9002 WHERE 'go' = 'go'\nGO\n");
