@@ -22,7 +22,7 @@ mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe --data "$state/sql" --login s
     --windows-login "WORKGROUP\\$(id -un)" > "$state/sqlserver.log" 2>&1 &
 sql=$!
 trap 'kill $sql' EXIT
-program=001_MobileSchedulerConfigurator/bin/Debug/net48/MobileSchedulerConfigurator.exe
+program=MobileSchedulerConfigurator/bin/Debug/net48/MobileSchedulerConfigurator.exe
 if [ -n "${DISPLAY:-}" ]; then
     mono "$program"
 else
