@@ -39,7 +39,7 @@ namespace MobileSchedulerConfigurator
         private const int TransitionalTimingSettingsLength = 8;
         private DataTable _dtBases;  
         private DataTable _dtSettings;  
-        private string _curUnigueId;  
+        private string _curUniqueId;  
         private AuthType _sqlAccess;  
         public static byte StageRestore  = 0;
         public static string TempSettingsPath  = ".\\tmpConfig.bin";
@@ -554,10 +554,10 @@ namespace MobileSchedulerConfigurator
   
                     if (exists > 0)  
                     {  
-                        string invalidMobileDatabaseQuery = Actions.GetAction(Actions.ActionType.IntManageCentral);  
+                        string intMngCentral = Actions.GetAction(Actions.ActionType.IntManageCentral);  
                         try  
                         {  
-                            SqlCommand commandCheckMobile = new SqlCommand(string.Format(invalidMobileDatabaseQuery, centralBase), connMobile);
+                            SqlCommand commandCheckMobile = new SqlCommand(string.Format(intMngCentral, centralBase), connMobile);
                             commandCheckMobile.CommandTimeout = 14400;
                             trackingActiveBeforeRestart = ExecuteSqlWithTransientRetry<int>(() =>
                                 Convert.ToInt32(commandCheckMobile.ExecuteScalar())) == 1;
@@ -668,8 +668,8 @@ namespace MobileSchedulerConfigurator
 
             try
             {  
-                string intRecie = "IF (EXISTS (SELECT name FROM master.dbo.sysdatabases WHERE ('[' + name + ']' = @DatabaseName OR name = @DatabaseName))) select 1 else select 0;";  
-                SqlCommand commCheckExists = new SqlCommand(intRecie, connsql);
+                string databaseExistsQuery = "IF (EXISTS (SELECT name FROM master.dbo.sysdatabases WHERE ('[' + name + ']' = @DatabaseName OR name = @DatabaseName))) select 1 else select 0;";  
+                SqlCommand commCheckExists = new SqlCommand(databaseExistsQuery, connsql);
                 commCheckExists.Parameters.Add("@DatabaseName", SqlDbType.NVarChar).Value = databasename ?? string.Empty;
                 commCheckExists.CommandTimeout = 14400;
                 result = ExecuteSqlWithTransientRetry<int>(() => Convert.ToInt32(commCheckExists.ExecuteScalar()));  
@@ -695,7 +695,7 @@ namespace MobileSchedulerConfigurator
         public DataTable CreateSettingsForBase(string uniqueId, string serverName, string mobilebaseName, string centralBase, bool encrypt, bool trustCert, SettingsData settingsData = null)  
         {  
             RegDataBaseManager.CreateDataBaseSetting(uniqueId);  
-            _curUnigueId = uniqueId;  
+            _curUniqueId = uniqueId;  
 
             if (_dtSettings != null)  
             {  
@@ -784,7 +784,7 @@ namespace MobileSchedulerConfigurator
         public DataTable GetSettingsForBase(string uniqueId)  
         {  
             string currentBase = RegDataBaseManager.GetDataBaseSetting(uniqueId);  
-            _curUnigueId = uniqueId;  
+            _curUniqueId = uniqueId;  
 
             if (_dtSettings != null)  
             {  
@@ -957,8 +957,8 @@ namespace MobileSchedulerConfigurator
 
             if (!saveCreateIntegrationInformationToDb)  
             {  
-                RegDataBaseManager.SetDataBaseSetting(_curUnigueId, timingSettings);
-                SaveScheduleSettingsForBase(_curUnigueId, CurrentScheduleSettings ?? CreateExistingScheduleSettings(), row["ArchivizationTime"]);
+                RegDataBaseManager.SetDataBaseSetting(_curUniqueId, timingSettings);
+                SaveScheduleSettingsForBase(_curUniqueId, CurrentScheduleSettings ?? CreateExistingScheduleSettings(), row["ArchivizationTime"]);
                 return true;  
             }  
 
@@ -978,62 +978,62 @@ namespace MobileSchedulerConfigurator
 
                     if (all)
                     {
-                        byte[] mailbytes = Encoding.GetEncoding(1250).GetBytes("0" + centralBase.ToUpper() + "0");
-                        using (SHA1CryptoServiceProvider sHA1CryptoServiceProvider = new SHA1CryptoServiceProvider())
+                        byte[] centralBaseBytes = Encoding.GetEncoding(1250).GetBytes("0" + centralBase.ToUpper() + "0");
+                        using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
                         {
-                            string hash = BitConverter.ToString(sHA1CryptoServiceProvider.ComputeHash(mailbytes)).Replace("-", "");
-                            ExecuteSaveIntegrationSettings(connMobile, transaction, _curUnigueId, centralBase, hash);
+                            string hash = BitConverter.ToString(sha1.ComputeHash(centralBaseBytes)).Replace("-", "");
+                            ExecuteSaveIntegrationSettings(connMobile, transaction, _curUniqueId, centralBase, hash);
                         } 
                     }
 
                     if (!isMobileInwentaryzator)
                     {
-                        ExecuteActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntGetCentralInformation,
+                        ExecuteActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntGetCentralInformation,
                             "Częstotliwość zbierania informacji z tabel bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + "",
                             Convert.ToInt32(row["CentralGainingInfo"]), "min");
                     }
 
-                    ExecuteActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntImportToMobileDb,
+                    ExecuteActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntImportToMobileDb,
                         "Częstotliwość importu danych do bazy RALSAVEL " + DataBases.GetMobileDbPrgCodeName() + " z bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + "",
                         Convert.ToInt32(row["ImportToMobile"]), "min");
 
-                    ExecuteActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntExportFromMobileDb,
+                    ExecuteActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntExportFromMobileDb,
                         "Częstotliwość eksportu danych z bazy RALSAVEL " + DataBases.GetMobileDbPrgCodeName() + " do bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + "",
                         Convert.ToInt32(row["ExportFromMobile"]), "min");
 
                     if (!isMobileInwentaryzator)
                     {
-                        ExecuteActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntUpdateCentralInformation,
+                        ExecuteActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntUpdateCentralInformation,
                             "Częstotliwość importu danych z tabel pośrednich bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + " do tabel końcowych",
                             Convert.ToInt32(row["CentralUpdateTable"]), "min");
                     }
 
-                    ExecuteActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntArchivizationTable,
+                    ExecuteActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntArchivizationTable,
                         "Częstotliwość czyszczenia danych z tabel tymczasowych",
                         Convert.ToInt32(row["Archivization"]), "dzień");
 
                     if (!isMobileInwentaryzator)
                     {
-                        ExecuteActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntGenerateReports,
+                        ExecuteActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntGenerateReports,
                             "Częstotliwość generowania raportów mobilnych",
                             Convert.ToInt32(row["GenerateReports"]), "min");
 
-                        ExecuteActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntReplacement,
+                        ExecuteActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntReplacement,
                             "Częstotliwość uwzględniania zastępstw dla kontrahentów",
                             Convert.ToInt32(row["CheckReplacement"]), "min");
                     }
                     else
                     {
-                        DisableActionSettings(connMobile, transaction, _curUnigueId, Actions.ActionType.IntGenerateReports, Actions.ActionType.IntReplacement);
+                        DisableActionSettings(connMobile, transaction, _curUniqueId, Actions.ActionType.IntGenerateReports, Actions.ActionType.IntReplacement);
                     }
 
-                    SaveScheduleSettingsForBase(connMobile, transaction, _curUnigueId, CurrentScheduleSettings ?? CreateExistingScheduleSettings(), row["ArchivizationTime"]);
+                    SaveScheduleSettingsForBase(connMobile, transaction, _curUniqueId, CurrentScheduleSettings ?? CreateExistingScheduleSettings(), row["ArchivizationTime"]);
                     transaction.Commit();
                     transaction = null;
                 }
 
-                RegDataBaseManager.SetDataBaseSetting(_curUnigueId, timingSettings);
-                SaveScheduleSettingsForBase(_curUnigueId, CurrentScheduleSettings ?? CreateExistingScheduleSettings(), row["ArchivizationTime"]);
+                RegDataBaseManager.SetDataBaseSetting(_curUniqueId, timingSettings);
+                SaveScheduleSettingsForBase(_curUniqueId, CurrentScheduleSettings ?? CreateExistingScheduleSettings(), row["ArchivizationTime"]);
 
                 return true;  
             }  
@@ -1491,16 +1491,16 @@ namespace MobileSchedulerConfigurator
 
         private void FillFrequenciesValues(ref SettingsData data)  
         {  
-            DataTable data_ = GetSettingsForBase(data.UniqueId);  
+            DataTable settingsTable = GetSettingsForBase(data.UniqueId);  
 
-            data.CentralGainingInfo = (int)data_.Rows[0]["CentralGainingInfo"];  
-            data.ImportToMobile = (int)data_.Rows[0]["ImportToMobile"];  
-            data.ExportFromMobile = (int)data_.Rows[0]["ExportFromMobile"];  
-            data.CentralUpdateTable = (int)data_.Rows[0]["CentralUpdateTable"];  
-            data.Archivization = (int)data_.Rows[0]["Archivization"];
-            data.ArchivizationTime = NormalizeArchivizationTime(data_.Rows[0]["ArchivizationTime"]);
-            data.GenerateReports = (int)data_.Rows[0]["GenerateReports"];  
-            data.CheckReplacement = (int)data_.Rows[0]["CheckReplacement"];
+            data.CentralGainingInfo = (int)settingsTable.Rows[0]["CentralGainingInfo"];  
+            data.ImportToMobile = (int)settingsTable.Rows[0]["ImportToMobile"];  
+            data.ExportFromMobile = (int)settingsTable.Rows[0]["ExportFromMobile"];  
+            data.CentralUpdateTable = (int)settingsTable.Rows[0]["CentralUpdateTable"];  
+            data.Archivization = (int)settingsTable.Rows[0]["Archivization"];
+            data.ArchivizationTime = NormalizeArchivizationTime(settingsTable.Rows[0]["ArchivizationTime"]);
+            data.GenerateReports = (int)settingsTable.Rows[0]["GenerateReports"];  
+            data.CheckReplacement = (int)settingsTable.Rows[0]["CheckReplacement"];
             ApplyScheduleSettings(data, GetScheduleSettingsForBase(data.UniqueId));
         }  
   
@@ -2612,14 +2612,14 @@ namespace MobileSchedulerConfigurator
                 }  
 
                 string masterProgramVersion = dtZC.Rows[0]["PRGWER"].ToString();  
-                string mastersProgramProgramVersionLine = GetProgramVersionLine(masterProgramVersion);
+                string masterProgramVersionLine = GetProgramVersionLine(masterProgramVersion);
                 string mobileProgramVersion = dtZM.Rows[0]["PRGWER"].ToString();
                 string mobileProgramVersionLine = GetProgramVersionLine(mobileProgramVersion);
 
-                if (mastersProgramProgramVersionLine != mobileProgramVersionLine)
+                if (masterProgramVersionLine != mobileProgramVersionLine)
                 {
                     ShowOwnedMessage(BuildProgramVersionMismatchMessage(connCentral.Database, connMobile.Database,
-                        mastersProgramProgramVersionLine, mobileProgramVersionLine),
+                        masterProgramVersionLine, mobileProgramVersionLine),
                         "Uwaga", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                     if (connCentral != null)
@@ -2761,15 +2761,15 @@ namespace MobileSchedulerConfigurator
             try  
             {  
                 int restartDataTracking = -1;
-                SqlCommand myCommand3 = new SqlCommand(
+                SqlCommand commandIntValidateCentral = new SqlCommand(
                     string.Format(ralsavel_validateCentral, centralBase.Replace("'", "''"), restartDataTracking),
                     connMobile);  
-                myCommand3.CommandTimeout = 14400;
-                object outObj3 = myCommand3.ExecuteScalar();  
-                if (outObj3 != DBNull.Value)  
+                commandIntValidateCentral.CommandTimeout = 14400;
+                object outObj = commandIntValidateCentral.ExecuteScalar();  
+                if (outObj != DBNull.Value)  
                 {  
                     connMobile.Dispose();
-                    ShowOwnedMessage(outObj3.ToString(), "Walidacja połączenia bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + "", MessageBoxButtons.OK, MessageBoxIcon.Error);  
+                    ShowOwnedMessage(outObj.ToString(), "Walidacja połączenia bazy RALSAVEL " + DataBases.GetMasterDbPrgCodeName() + "", MessageBoxButtons.OK, MessageBoxIcon.Error);  
                     return false;  
                 }  
             }  
@@ -2790,12 +2790,12 @@ namespace MobileSchedulerConfigurator
             string ralsavel_validate = Actions.GetAction(Actions.ActionType.IntValidate);  
             try  
             {  
-                SqlCommand myCommand4 = new SqlCommand(string.Format(ralsavel_validate, centralBase.Replace("'", "''")), connMobile);
-                myCommand4.CommandTimeout = 14400;
-                object outObj4 = myCommand4.ExecuteScalar();  
-                if (outObj4 != DBNull.Value)  
+                SqlCommand commandIntValidate = new SqlCommand(string.Format(ralsavel_validate, centralBase.Replace("'", "''")), connMobile);
+                commandIntValidate.CommandTimeout = 14400;
+                object outObj = commandIntValidate.ExecuteScalar();  
+                if (outObj != DBNull.Value)  
                 {  
-                    ShowOwnedMessage(outObj4.ToString(), "Walidacja połączenia bazy RALSAVEL Mobile",  
+                    ShowOwnedMessage(outObj.ToString(), "Walidacja połączenia bazy RALSAVEL Mobile",  
                         MessageBoxButtons.OK, MessageBoxIcon.Error);  
                     return false;  
                 }  
@@ -3580,19 +3580,18 @@ namespace MobileSchedulerConfigurator
         public static void SetUserErpliteuser(string serverName)
         {
             RegData data = new RegData("Data");
-            string base_name = "master";
-            SqlConnection conn = new SqlConnection(String.Format("Server={0};Database={1};User ID={2};Password={3};Trusted_Connection=False;Connection Timeout=14400", serverName, base_name,
+            SqlConnection conn = new SqlConnection(String.Format("Server={0};Database={1};User ID={2};Password={3};Trusted_Connection=False;Connection Timeout=14400", serverName, "master",
                 VerDataCon.GetUnCryptData(data.GetKeyLogM(), data.GetKey(), data.GetKeySec()),
                 VerDataCon.GetUnCryptData(data.GetKeyLogMp(), data.GetKey(), data.GetKeySec())));
 
             try
             {
                 conn.Open();
-                SqlCommand myCommand5 = new SqlCommand(
-                    string.Format(@"ALTER LOGIN [erpliteuser] WITH DEFAULT_DATABASE=[master], DEFAULT_LANGUAGE=[polski], CHECK_EXPIRATION=OFF"),
+                SqlCommand command = new SqlCommand(
+                    @"ALTER LOGIN [erpliteuser] WITH DEFAULT_DATABASE=[master], DEFAULT_LANGUAGE=[polski], CHECK_EXPIRATION=OFF",
                     conn);
-                myCommand5.CommandTimeout = 14400;
-                myCommand5.ExecuteNonQuery();
+                command.CommandTimeout = 14400;
+                command.ExecuteNonQuery();
             }
             catch (SqlException e)
             {
@@ -3603,7 +3602,7 @@ namespace MobileSchedulerConfigurator
                     conn = null;
                 }
 
-                MessageWindow.Show("Definicja połączenia", "Uwaga!\r\nWystąpił błąd związany z użytkownikiem bazy danych.\r\n\r\nSprawdź czy podana baza jest prawidłową bazą RALSAVEL Mobile.\r\n\r\nTreść błędu:\r\n" + e.Message.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageWindow.Show("Definicja połączenia", "Uwaga!\r\nWystąpił błąd związany z użytkownikiem bazy danych.\r\n\r\nSprawdź czy podana baza jest prawidłową bazą RALSAVEL Mobile.\r\n\r\nTreść błędu:\r\n" + e.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
