@@ -81,7 +81,7 @@ namespace MobileSchedulerConfigurator.Tests
             {
                 using (ServiceManager manager = new ServiceManager("MobileScheduler", "MobileScheduler", "Application"))
                 {
-                    Assert.Equal(@".\integration", manager.GetServieStartName("MobileScheduler"));
+                    Assert.Equal(@".\integration", manager.GetServiceStartName("MobileScheduler"));
                 }
                 Assert.Equal(@".\integration", TestEnvironment.Field<Label>(_panel, "_lblLogingAsInfo").Text);
                 Run("StartServiceAsync");

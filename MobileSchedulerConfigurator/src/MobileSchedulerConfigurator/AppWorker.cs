@@ -7,14 +7,14 @@ namespace MobileSchedulerConfigurator
     {
         public object Owner { get; set; }
 
-        public AppWorker(DoWorkEventHandler AppWorker_DoWork
-            , ProgressChangedEventHandler AppWorker_Progress
-            , RunWorkerCompletedEventHandler AppWorker_Completed)
+        public AppWorker(DoWorkEventHandler doWork
+            , ProgressChangedEventHandler progressChanged
+            , RunWorkerCompletedEventHandler workerCompleted)
         {
             WorkerReportsProgress = true;
-            DoWork += AppWorker_DoWork;
-            ProgressChanged += AppWorker_Progress;
-            RunWorkerCompleted += AppWorker_Completed;
+            DoWork += doWork;
+            ProgressChanged += progressChanged;
+            RunWorkerCompleted += workerCompleted;
         }
 
         public void runWorker(object argument = null)

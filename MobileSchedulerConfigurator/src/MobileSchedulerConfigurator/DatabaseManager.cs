@@ -175,8 +175,7 @@ namespace MobileSchedulerConfigurator
                 serverConnection = CreateServerConnection(serverName, dbType);
 
                 Server server = new Server(serverConnection);
-                var result = DatabaseList.GetDatabaseList(server, dbType);
-                return result;
+                return DatabaseList.GetDatabaseList(server, dbType);
             }
             finally
             {

@@ -20,16 +20,16 @@ namespace MobileSchedulerConfigurator
 
         private void _btnAccept_Click(object sender, EventArgs e)
         {
-            string _txtPass_text = _txtPass.Text.Trim();
+            string password = _txtPass.Text.Trim();
             try
             {
-                byte[] tmparr;
+                byte[] storedPasswordBytes;
                 using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Syvafen Business Solutions S.A.\MobileSchedulerConf", false))
                 {
-                    tmparr = (byte[])regKey.GetValue("Psw");
+                    storedPasswordBytes = (byte[])regKey.GetValue("Psw");
                 }
-                string txtpsw = new ASCIIEncoding().GetString(tmparr);
-                if (_txtPass_text == txtpsw)
+                string storedPassword = new ASCIIEncoding().GetString(storedPasswordBytes);
+                if (password == storedPassword)
                 {
                     DialogResult = DialogResult.OK;
                 }

@@ -41,7 +41,7 @@ namespace MobileSchedulerConfigurator
         /// <summary>
         /// Metoda ustawia zdarzenie aktualizujące postęp wykonywania pracy
         /// </summary>
-        public void SetAUpdateStatusEvent(UpdateStatus update)
+        public void SetUpdateStatusEvent(UpdateStatus update)
         {
             updateStatus = update;
         }

@@ -128,7 +128,7 @@ namespace MobileSchedulerConfigurator
         {
             int margin = 30;
             int widthForm = 660;
-            int onSideWidth = widthForm - (margin * 2);
+            int barWidth = widthForm - (margin * 2);
 
             this.progressBarMain = new ModernProgressBar();
             this.labelMain = new System.Windows.Forms.Label();
@@ -138,7 +138,7 @@ namespace MobileSchedulerConfigurator
 
             this.progressBarMain.Location = new System.Drawing.Point(margin, 39);
             this.progressBarMain.Name = "progressBarMain";
-            this.progressBarMain.Size = new System.Drawing.Size(onSideWidth, 20);
+            this.progressBarMain.Size = new System.Drawing.Size(barWidth, 20);
             this.progressBarMain.TabIndex = 0;
 
             this.labelMain.AutoSize = true;
@@ -150,7 +150,7 @@ namespace MobileSchedulerConfigurator
 
             this.progressBarSecond.Location = new System.Drawing.Point(margin, 109);
             this.progressBarSecond.Name = "progressBarSecond";
-            this.progressBarSecond.Size = new System.Drawing.Size(onSideWidth, 20);
+            this.progressBarSecond.Size = new System.Drawing.Size(barWidth, 20);
             this.progressBarSecond.TabIndex = 2;
 
             this.labelSecond.AutoSize = true;

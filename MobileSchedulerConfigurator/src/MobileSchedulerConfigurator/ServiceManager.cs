@@ -31,21 +31,19 @@ namespace MobileSchedulerConfigurator
             IsInstalled();
             if (Installed == true)
             {
-                string eventLogSourceNameName = _eventLogSourceName;
-                string eventLogLogNameName = eventLogLogName;
                 // Creating an event source needs administrative rights, and the source is tied to
                 // the log name passed in.
-                if (EventLog.SourceExists(eventLogSourceNameName) == false)
+                if (EventLog.SourceExists(_eventLogSourceName) == false)
                 {
-                    EventLog.CreateEventSource(eventLogSourceNameName, eventLogLogNameName);
+                    EventLog.CreateEventSource(_eventLogSourceName, eventLogLogName);
                     // Gives the newly registered source a moment before the EventLog below is
                     // bound to it.
                     System.Threading.Thread.Sleep(1000);
                 }
 
                 _eventLog = new EventLog();
-                _eventLog.Log = eventLogLogNameName;
-                _eventLog.Source = eventLogSourceNameName;
+                _eventLog.Log = eventLogLogName;
+                _eventLog.Source = _eventLogSourceName;
                 _eventLog.EntryWritten += _eventlog_EntryWritten;
                 _eventLog.EnableRaisingEvents = true;
 
@@ -143,7 +141,7 @@ namespace MobileSchedulerConfigurator
         /// <summary>
         /// Metoda zwraca konto usługi (jeżeli istnieje)
         /// </summary>
-        public string GetServieStartName(string serviceName)
+        public string GetServiceStartName(string serviceName)
         {
             try
             {
@@ -184,8 +182,7 @@ namespace MobileSchedulerConfigurator
                         throw new InvalidOperationException("System Windows nie zwrócił wyniku zmiany konta usługi.");
                     }
                     // The raw WMI return code goes back to the caller; zero means success.
-                    int value = Convert.ToInt32(resultBaseObject.Properties["ReturnValue"].Value);
-                    return value;
+                    return Convert.ToInt32(resultBaseObject.Properties["ReturnValue"].Value);
                 }
             }
         }

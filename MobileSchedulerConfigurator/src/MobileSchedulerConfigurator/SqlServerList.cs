@@ -19,10 +19,10 @@ namespace MobileSchedulerConfigurator
             // the network while it is stopped.
             ServiceController sc = new ServiceController("SQLBrowser");
 
-            bool mustchrunchange = false;
+            bool browserStarted = false;
             if (sc.Status == ServiceControllerStatus.Stopped)
             {
-                mustchrunchange = true;
+                browserStarted = true;
                 //Start the service, only if it isn't disabled
                 try
                 {
@@ -33,14 +33,14 @@ namespace MobileSchedulerConfigurator
                 {
                     // If the start fails, for example when the service is disabled, the browser is
                     // left as it was and the listing runs anyway.
-                    mustchrunchange = false;
+                    browserStarted = false;
                 }
             }
 
             DataTable dataTable = SmoApplication.EnumAvailableSqlServers();
             // Stops the browser only when this method started it, so a browser that was already
             // running stays on.
-            if (mustchrunchange)
+            if (browserStarted)
             {   //turn off the browser
                 sc.Stop();
             }

@@ -124,7 +124,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 		private bool _refreshingRegistryList;
 		private int _databaseVersionsRefreshId;
 		private bool _isServiceInstalled;
-		private bool _recznaZmiana;
+		private bool _updatingControls;
 		private readonly Dictionary<string, bool> _manualScheduleRestrictionCache = new Dictionary<string, bool>();
 		private readonly Dictionary<string, DatabaseVersionInfo> _databaseVersions = new Dictionary<string, DatabaseVersionInfo>();
 
@@ -434,11 +434,11 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			bool showManualSwitches = !HideManualScheduleSwitches();
 			if (!showManualSwitches && (!_chkIntegrationManual.Checked || !_chkPeriodicTasksManual.Checked))
 			{
-				bool oldChange = _recznaZmiana;
-				_recznaZmiana = true;
+				bool oldChange = _updatingControls;
+				_updatingControls = true;
 				_chkIntegrationManual.Checked = true;
 				_chkPeriodicTasksManual.Checked = true;
-				_recznaZmiana = oldChange;
+				_updatingControls = oldChange;
 			}
 			bool integrationManual = !showManualSwitches || _chkIntegrationManual.Checked;
 			bool periodicTasksManual = !showManualSwitches || _chkPeriodicTasksManual.Checked;
@@ -574,10 +574,10 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			if (!_chkPeriodicTasksManual.Checked) { return; }
 			int minimumCycles = GetMinimumPeriodicTaskCycles();
 			if (_numPeriodicTasks.Value >= minimumCycles) { return; }
-			bool oldChange = _recznaZmiana;
-			_recznaZmiana = true;
+			bool oldChange = _updatingControls;
+			_updatingControls = true;
 			_numPeriodicTasks.Value = ClampValue(_numPeriodicTasks, minimumCycles);
-			_recznaZmiana = oldChange;
+			_updatingControls = oldChange;
 		}
 
 		private void UpdateScheduleWarnings()
@@ -1267,7 +1267,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			try
 			{
 				DataTable dt = _dataDB.GetSettingsForBase(uniqueId);
-				_recznaZmiana = true;
+				_updatingControls = true;
 				_numCentralGainingInfo.Value = (int)dt.Rows[0]["CentralGainingInfo"];
 				_numExport.Value = (int)dt.Rows[0]["ExportFromMobile"];
 				_numImport.Value = (int)dt.Rows[0]["ImportToMobile"];
@@ -1282,7 +1282,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 				SetScheduleControls(scheduleSettings);
 				SetScheduleControlsEnabled(HasRows());
 				UpdateScheduleWarnings();
-				_recznaZmiana = false;
+				_updatingControls = false;
 			}
 			catch (MineLix.RegConnectionEx ex)
 			{
@@ -1299,7 +1299,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			}
 			finally
 			{
-				_recznaZmiana = false;
+				_updatingControls = false;
 			}
 		}
 
@@ -1880,7 +1880,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 		/// </summary>
 		private void Settings_ValueChanged(object sender, EventArgs e)
 		{
-			if (_recznaZmiana) { return; }
+			if (_updatingControls) { return; }
 			var control = (sender as Control);
 			if (control == null || control.Tag == null) { return; }
 			UpdateScheduleWarnings();
@@ -1927,7 +1927,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 		/// </summary>
 		private void ScheduleSettings_ValueChanged(object sender, EventArgs e)
 		{
-			if (_recznaZmiana) { return; }
+			if (_updatingControls) { return; }
 			RadioButton changedButton = sender as RadioButton;
 			if (changedButton != null && !changedButton.Checked) { return; }
 			ApplyScheduleVisibility();
@@ -1954,7 +1954,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			}
 			finally
 			{
-				_recznaZmiana = false;
+				_updatingControls = false;
 			}
 		}
 		#endregion

@@ -72,7 +72,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
                 _lblServiceName.Text = _serviceManager.ServiceControler.DisplayName;
                 _lblServiceInstalled.Text = "Tak";
                 // A null start name is shown as an empty label.
-                _lblLogingAsInfo.Text = _serviceManager.GetServieStartName("MobileScheduler") ?? String.Empty;
+                _lblLogingAsInfo.Text = _serviceManager.GetServiceStartName("MobileScheduler") ?? String.Empty;
             }
             SetUI();
         }
@@ -215,7 +215,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 
         private void EnsureServiceLogonSettingsConsistent()
         {
-            var accountName = _serviceManager.GetServieStartName("MobileScheduler");
+            var accountName = _serviceManager.GetServiceStartName("MobileScheduler");
 
             // An empty name or the literal "Brak nazwy" means the account could not be read;
             // starting without it would skip the consistency check, so it throws instead.
