@@ -99,7 +99,7 @@ namespace MobileSchedulerConfigurator
                         info.MobileProgramVersion = Convert.ToString(reader["PRGWER"]).Trim();
                     }
 
-                    int centralProgramCode = info.MobileProgramCode == 170 ? 4 : 3;
+                    int centralProgramCode = info.MobileProgramCode == (int)DatabaseList.masterPRGKOD.InwentaryzatorST ? (int)DatabaseList.masterPRGKOD.Best : (int)DatabaseList.masterPRGKOD.Mag;
                     info.CentralProgramCode = centralProgramCode;
                     using (SqlCommand command = new SqlCommand("SELECT TOP 1 PRGWER\r\nFROM dbo.waprodbstate WITH(NOLOCK)\r\nWHERE PRGKOD = @PrgKod\r\nORDER BY PRGWER DESC", connCentral))
                     {
@@ -424,7 +424,7 @@ namespace MobileSchedulerConfigurator
 
                 bool restartDataTrackingAction = false;  
                 string intMngCentral = Actions.GetAction(Actions.ActionType.IntManageCentral);  
-                if (DatabaseList.PrgKodMobileDataBase != 170)  
+                if (DatabaseList.PrgKodMobileDataBase != (int)DatabaseList.masterPRGKOD.InwentaryzatorST)  
                 {  
                     try  
                     {  
@@ -457,7 +457,7 @@ namespace MobileSchedulerConfigurator
   
                 int restartDataTrackingFlag = restartDataTrackingAction ? 1 : 0;  
                 string validateCentralCommand = Actions.GetAction(Actions.ActionType.IntValidateCentral);  
-                if (DatabaseList.PrgKodMobileDataBase != 170)  
+                if (DatabaseList.PrgKodMobileDataBase != (int)DatabaseList.masterPRGKOD.InwentaryzatorST)  
                 {  
                     try  
                     {  
@@ -723,7 +723,7 @@ namespace MobileSchedulerConfigurator
                 rowNew["ImportToMobile"] = 21;  
                 rowNew["ExportFromMobile"] = 22;  
                 rowNew["CentralUpdateTable"] = 19;  
-                rowNew["Archivization"] = 1;
+                rowNew["Archivization"] = DefaultArchivizationInterval;
                 rowNew["ArchivizationTime"] = DefaultArchivizationTime;
                 rowNew["GenerateReports"] = 30;  
                 rowNew["CheckReplacement"] = 240;  
@@ -1388,14 +1388,14 @@ namespace MobileSchedulerConfigurator
                 RegData data = new RegData("Data");
                 string masterConnectionString = GetStringConnection(data, serverName, centralBase, encrypt, trustCert);
 
-                if (!DatabaseHasPrgKod(masterConnectionString, 4))
+                if (!DatabaseHasPrgKod(masterConnectionString, (int)DatabaseList.masterPRGKOD.Best))
                     return false;
 
                 string mobileConnectionString = GetStringConnection(serverName, mobileBase,
                     VerDataCon.GetUnCryptData(data.GetKeyLogM(), data.GetKey(), data.GetKeySec()),
                     VerDataCon.GetUnCryptData(data.GetKeyLogMp(), data.GetKey(), data.GetKeySec()), encrypt, trustCert);
 
-                return DatabaseHasPrgKod(mobileConnectionString, 170);
+                return DatabaseHasPrgKod(mobileConnectionString, (int)DatabaseList.masterPRGKOD.InwentaryzatorST);
             }
             catch
             {
@@ -1446,14 +1446,14 @@ namespace MobileSchedulerConfigurator
             {
                 using (SqlCommand command = new SqlCommand("SELECT TOP 1 1 FROM dbo.WAPRODBSTATE WITH(NOLOCK) WHERE PRGKOD = @PrgKod", connection, transaction))
                 {
-                    command.Parameters.Add("@PrgKod", SqlDbType.Int).Value = 170;
+                    command.Parameters.Add("@PrgKod", SqlDbType.Int).Value = (int)DatabaseList.masterPRGKOD.InwentaryzatorST;
                     object value = command.ExecuteScalar();
                     return value != null && value != DBNull.Value;
                 }
             }
             catch
             {
-                return DatabaseList.GetMasterDbPrgCodeValue(DatabaseManager.DataBaseType.Mobile) == 170;
+                return DatabaseList.GetMasterDbPrgCodeValue(DatabaseManager.DataBaseType.Mobile) == (int)DatabaseList.masterPRGKOD.InwentaryzatorST;
             }
         }
 
@@ -1766,7 +1766,7 @@ namespace MobileSchedulerConfigurator
             var standaloneBestInfo = IsBestStandaloneOrMagInactive(serverName, centralBase, data, encrypt, trustCert);
             bool standaloneBest = standaloneBestInfo.standalone;
             bool bestInactive = standaloneBestInfo.inactive;
-            bool bestConnectedToMagMaster = DatabaseList.PrgKodMasterDataBase == 4;
+            bool bestConnectedToMagMaster = DatabaseList.PrgKodMasterDataBase == (int)DatabaseList.masterPRGKOD.Best;
             bool useBestScript = standaloneBest || bestInactive || (!standaloneBestInfo.accessible && bestConnectedToMagMaster);
 
             string resourceName = useBestScript
@@ -2179,7 +2179,7 @@ namespace MobileSchedulerConfigurator
                 {  
                     if (worker != null)  
                     {  
-                        worker.ReportProgress(0, new ProgressIntegrationData("Baza danych: " + row["MobilebaseName"].ToString() + "...", -1, "Skrypt: " + query, AppWorker.getPercentage(i++, 4)));  
+                        worker.ReportProgress(0, new ProgressIntegrationData("Baza danych: " + row["MobilebaseName"].ToString() + "...", -1, "Skrypt: " + query, AppWorker.getPercentage(i++, actionsCommand.Count)));  
                     }  
 
                     using (SqlCommand command = connMobile.CreateCommand())  
@@ -2632,10 +2632,10 @@ namespace MobileSchedulerConfigurator
                 }
                 else  
                 {  
-                    bool bestWithInventoryStation = DatabaseList.PrgKodMasterDataBase == 4
-                        && DatabaseList.PrgKodMobileDataBase == 170;
+                    bool bestWithInventoryStation = DatabaseList.PrgKodMasterDataBase == (int)DatabaseList.masterPRGKOD.Best
+                        && DatabaseList.PrgKodMobileDataBase == (int)DatabaseList.masterPRGKOD.InwentaryzatorST;
 
-                    if (DatabaseList.PrgKodMobileDataBase != 170 || bestWithInventoryStation)  
+                    if (DatabaseList.PrgKodMobileDataBase != (int)DatabaseList.masterPRGKOD.InwentaryzatorST || bestWithInventoryStation)  
                     {  
                         Dictionary<string, List<string>> allowedPairs = new Dictionary<string, List<string>>();  
 
@@ -3192,7 +3192,7 @@ namespace MobileSchedulerConfigurator
                     catch { }
 
                     ShowOwnedMessage("Proszę dodać dane firmy w programie RALSAVEL " +
-                        ((prgKod == 4)
+                        ((prgKod == (int)DatabaseList.masterPRGKOD.Best)
                             ? "Best" :
                             (prgKod == 0) ? "" : "Mag") +
                         " w bazie " + centralBase + ", a następnie ponownie uruchomić konfigurację.",
@@ -3395,8 +3395,8 @@ namespace MobileSchedulerConfigurator
                         }  
                     }
 
-                    bool bestExists = programs.ContainsKey(4);
-                    bool magExists = programs.ContainsKey(3);
+                    bool bestExists = programs.ContainsKey((int)DatabaseList.masterPRGKOD.Best);
+                    bool magExists = programs.ContainsKey((int)DatabaseList.masterPRGKOD.Mag);
 
                     if (bestExists && !magExists)
                     {
@@ -3406,8 +3406,8 @@ namespace MobileSchedulerConfigurator
                     if (bestExists && magExists)
                     {
                         // Sprawdź czy MAG jest w starszej linii niż BEST
-                        Version bestVersion = programs[4];
-                        Version magVersion = programs[3];
+                        Version bestVersion = programs[(int)DatabaseList.masterPRGKOD.Best];
+                        Version magVersion = programs[(int)DatabaseList.masterPRGKOD.Mag];
 
                         if (IsProgramLineOlder(magVersion, bestVersion))
                         {
@@ -3538,7 +3538,7 @@ namespace MobileSchedulerConfigurator
         {
             try
             {
-                if (DatabaseList.GetMasterDbPrgCodeValue(DatabaseManager.DataBaseType.Mobile) == 170)
+                if (DatabaseList.GetMasterDbPrgCodeValue(DatabaseManager.DataBaseType.Mobile) == (int)DatabaseList.masterPRGKOD.InwentaryzatorST)
                 {
                     return "Mobile ST";
                 }

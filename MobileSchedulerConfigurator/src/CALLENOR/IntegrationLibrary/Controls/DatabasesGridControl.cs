@@ -272,11 +272,11 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			MoveControlsDown(_periodicTasksFrequencyControls, 130);
 
 			_lblIntegrationCycle = CreateScheduleLabel("Cykl integracyjny", 18, 54, false);
-			_numIntegrationCycle = CreateScheduleNumericUpDown(250, 50, 1, 1440, 20);
+			_numIntegrationCycle = CreateScheduleNumericUpDown(250, 50, 1, 1440, DataBases.DefaultIntegrationCycleInterval);
 			_lblIntegrationCycleUnit = CreateScheduleLabel("min", 312, 54, false);
 
 			_lblPeriodicTasks = CreateScheduleLabel("Zadania cykliczne co", 18, 82, false);
-			_numPeriodicTasks = CreateScheduleNumericUpDown(250, 78, 1, 99, 3);
+			_numPeriodicTasks = CreateScheduleNumericUpDown(250, 78, 1, 99, DataBases.DefaultPeriodicTasksCycleCount);
 			_lblPeriodicTasksUnit = CreateScheduleLabel("cykle integracji, około 60 min", 312, 82, false);
 
 			_chkIntegrationManual = CreateScheduleCheckBox("Automatyczne ustawienia integracji", 18, 22);
@@ -356,7 +356,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 				Location = new Point(left, top),
 				Size = new Size(58, 23),
 				Tag = "ArchivizationTime",
-				Value = DateTime.Today.Add(TimeSpan.Parse("02:00"))
+				Value = DateTime.Today.Add(TimeSpan.Parse(DataBases.DefaultArchivizationTime))
 			};
 			picker.ValueChanged += Settings_ValueChanged;
 			return picker;
@@ -691,10 +691,10 @@ namespace CALLENOR.IntegrationLibrary.Controls
 		{
 			ScheduleSettings currentSettings = settings ?? DataBases.CreateExistingScheduleSettings();
 			bool showManualSwitches = !HideManualScheduleSwitches();
-			bool integrationManual = !showManualSwitches || string.Equals(currentSettings.ScheduleMode, "Simple", StringComparison.OrdinalIgnoreCase)
-				|| string.Equals(currentSettings.IntegrationScheduleMode, "Cycle", StringComparison.OrdinalIgnoreCase);
-			bool periodicTasksManual = !showManualSwitches || string.Equals(currentSettings.ScheduleMode, "Simple", StringComparison.OrdinalIgnoreCase)
-				|| string.Equals(currentSettings.PeriodicTasksScheduleMode, "Cycle", StringComparison.OrdinalIgnoreCase);
+			bool integrationManual = !showManualSwitches || string.Equals(currentSettings.ScheduleMode, DataBases.ScheduleModeSimple, StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(currentSettings.IntegrationScheduleMode, DataBases.ScheduleIntervalCycle, StringComparison.OrdinalIgnoreCase);
+			bool periodicTasksManual = !showManualSwitches || string.Equals(currentSettings.ScheduleMode, DataBases.ScheduleModeSimple, StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(currentSettings.PeriodicTasksScheduleMode, DataBases.ScheduleIntervalCycle, StringComparison.OrdinalIgnoreCase);
 
 			_numIntegrationCycle.Value = ClampValue(_numIntegrationCycle, currentSettings.IntegrationCycleInterval);
 			_numPeriodicTasks.Value = ClampValue(_numPeriodicTasks, currentSettings.PeriodicTasksCycleCount);
@@ -723,10 +723,10 @@ namespace CALLENOR.IntegrationLibrary.Controls
 
 			return new ScheduleSettings
 			{
-				ScheduleMode = "Advanced",
-				IntegrationScheduleMode = showManualSwitches && !_chkIntegrationManual.Checked ? "Manual" : "Cycle",
+				ScheduleMode = DataBases.ScheduleModeAdvanced,
+				IntegrationScheduleMode = showManualSwitches && !_chkIntegrationManual.Checked ? DataBases.ScheduleIntervalManual : DataBases.ScheduleIntervalCycle,
 				IntegrationCycleInterval = integrationCycle,
-				PeriodicTasksScheduleMode = showManualSwitches && !_chkPeriodicTasksManual.Checked ? "Manual" : "Cycle",
+				PeriodicTasksScheduleMode = showManualSwitches && !_chkPeriodicTasksManual.Checked ? DataBases.ScheduleIntervalManual : DataBases.ScheduleIntervalCycle,
 				PeriodicTasksInterval = integrationCycle * periodicCycles,
 				PeriodicTasksCycleCount = periodicCycles
 			};
@@ -1024,8 +1024,8 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			centralBaseName.HeaderText = "Baza centralna";
 			DatabaseVersionInfo versions;
 			if (!TryGetDatabaseVersionInfo(_gridBase.CurrentRow, out versions)) { return; }
-			if (versions.MobileProgramCode == 170) { centralBaseName.HeaderText = "Baza centralna (Ralsavel Best)"; }
-			else if (versions.MobileProgramCode == 7 || versions.MobileProgramCode == 160) { centralBaseName.HeaderText = "Baza centralna (Ralsavel Mag)"; }
+			if (versions.MobileProgramCode == (int)DatabaseList.masterPRGKOD.InwentaryzatorST) { centralBaseName.HeaderText = "Baza centralna (Ralsavel Best)"; }
+			else if (versions.MobileProgramCode == (int)DatabaseList.masterPRGKOD.Mobile || versions.MobileProgramCode == (int)DatabaseList.masterPRGKOD.Magazynier) { centralBaseName.HeaderText = "Baza centralna (Ralsavel Mag)"; }
 		}
 
 		private string BuildVersionToolTip(DatabaseVersionInfo versions, bool centralDatabase)
@@ -1053,8 +1053,8 @@ namespace CALLENOR.IntegrationLibrary.Controls
 				status = "[X] Skrypty integracyjne są niezgodne.";
 			}
 
-			string centralProgramName = versions.MobileProgramCode == 170 ? "Ralsavel Best" : "Ralsavel Mag";
-			string mobileProgramName = versions.MobileProgramCode == 170 ? "Ralsavel Mobile ST" : "Ralsavel Mobile";
+			string centralProgramName = versions.MobileProgramCode == (int)DatabaseList.masterPRGKOD.InwentaryzatorST ? "Ralsavel Best" : "Ralsavel Mag";
+			string mobileProgramName = versions.MobileProgramCode == (int)DatabaseList.masterPRGKOD.InwentaryzatorST ? "Ralsavel Mobile ST" : "Ralsavel Mobile";
 			string programName = centralDatabase ? centralProgramName : mobileProgramName;
 			string programVersion = centralDatabase ? versions.CentralProgramVersion : versions.MobileProgramVersion;
 			string structureVersion = centralDatabase ? versions.CentralStructureVersionText : versions.MobileStructureVersionText;
@@ -1075,7 +1075,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 		/// </summary>
 		private string BuildUpdateRecommendation(DatabaseVersionInfo versions)
 		{
-			string centralProgramName = versions.MobileProgramCode == 170 ? "Ralsavel Best" : "Ralsavel Mag";
+			string centralProgramName = versions.MobileProgramCode == (int)DatabaseList.masterPRGKOD.InwentaryzatorST ? "Ralsavel Best" : "Ralsavel Mag";
 			if (!versions.IsProgramVersionCompatible)
 			{
 				int comparison = CompareVersionNumbers(versions.CentralProgramVersion, versions.MobileProgramVersion);
@@ -1916,7 +1916,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			TimeSpan time;
 			if (!TimeSpan.TryParse(DataBases.NormalizeArchivizationTime(value), out time))
 			{
-				time = TimeSpan.Parse("02:00");
+				time = TimeSpan.Parse(DataBases.DefaultArchivizationTime);
 			}
 			_timeArchivization.Value = DateTime.Today.Add(time);
 		}
