@@ -14,8 +14,9 @@ using Xunit;
 namespace MobileSchedulerConfigurator.Tests
 {
     /// <summary>
-    /// Jobs J3-J8 and J13 against the SQL Server stand-in, started for each test on free ports
-    /// with a fresh data folder filled from its seed.
+    /// The program's database work (connections listed, added, deleted, edited, repaired,
+    /// archived and restored; server and database lists; logins) against the SQL Server
+    /// stand-in, started for each test on free ports with a fresh data folder filled from its seed.
     /// </summary>
     public class DatabaseTests : IDisposable
     {
