@@ -49,7 +49,7 @@ namespace MineLix
 					dbRow["centralBaseName"] = VerDataCon.GetUnCryptData((byte[])subKey.GetValue("CentralBase"), registryOperator.GetKey(), registryOperator.GetKeySec());
 					dbRow["mobileBaseName"] = VerDataCon.GetUnCryptData((byte[])subKey.GetValue("MobileBase"), registryOperator.GetKey(), registryOperator.GetKeySec());
 					dbRow["UniqueId"] = key;
-					if ((byte[])subKey.GetValue("Encrypt") != null)
+					if (subKey.GetValue("Encrypt") != null)
 					{
 						// The column is bool, so the DataTable converts the strings "true" and
 						// "false"; any decrypted text other than exactly "true" gives false.
@@ -60,7 +60,7 @@ namespace MineLix
 						// Profiles saved without this value count as unencrypted.
 						dbRow["encrypt"] = false;
 					}
-					if ((byte[])subKey.GetValue("TrustCert") != null)
+					if (subKey.GetValue("TrustCert") != null)
 					{
 						dbRow["trustCert"] = VerDataCon.GetUnCryptData((byte[])subKey.GetValue("TrustCert"), registryOperator.GetKey(), registryOperator.GetKeySec()).Equals("true") ? "true" : "false";
 					}

@@ -131,8 +131,7 @@ namespace MobileSchedulerConfigurator
         }
         public DataTable GetServerList()
         {
-            SqlServerList ss = new SqlServerList();
-            return ss.GetSqlServerInstances();
+            return new SqlServerList().GetSqlServerInstances();
         }
 
         public DataTable GetDatabaseList(string serverName, DataBaseType dbType)

@@ -543,8 +543,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 		{
 			EnsurePeriodicTasksMinimumMinutes();
 			int automaticMinutes = GetPeriodicTasksAutomaticMinutes();
-			string unit = "cykle integracji, około " + automaticMinutes + " min";
-			_lblPeriodicTasksUnit.Text = unit;
+			_lblPeriodicTasksUnit.Text = "cykle integracji, około " + automaticMinutes + " min";
 		}
 
 		private int GetPeriodicTasksAutomaticMinutes()
@@ -561,7 +560,7 @@ namespace CALLENOR.IntegrationLibrary.Controls
 			// This is the smallest number of cycles whose total is at least 10 minutes. For
 			// example, a 3 minute cycle gives ceil(10/3) = 4 cycles, or 12 minutes. A cycle of 10
 			// minutes or more gives 1.
-			return Math.Max(1, (int)Math.Ceiling(10m / (decimal)integrationCycle));
+			return Math.Max(1, (int)Math.Ceiling(10m / integrationCycle));
 		}
 
 		/// <summary>
