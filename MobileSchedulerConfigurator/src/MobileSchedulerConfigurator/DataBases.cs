@@ -2063,9 +2063,9 @@ namespace MobileSchedulerConfigurator
             IFormatter formatter = new BinaryFormatter();  
             formatter.Binder = new SerializationNamespaceConverter();  
 
-            using (DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider())  
+            using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())  
             {  
-                ICryptoTransform decryptor = cryptic.CreateDecryptor(Encoding.UTF8.GetBytes("CHANGEME"), IV);  
+                ICryptoTransform decryptor = des.CreateDecryptor(Encoding.UTF8.GetBytes("CHANGEME"), IV);  
 
                 using (Stream fs = File.Open(TempSettingsPath, FileMode.Open))  
                 using (Stream cs = new CryptoStream(fs, decryptor, CryptoStreamMode.Read))  

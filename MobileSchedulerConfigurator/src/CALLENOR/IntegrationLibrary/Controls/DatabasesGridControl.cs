@@ -1334,14 +1334,14 @@ namespace CALLENOR.IntegrationLibrary.Controls
 		public void AddNewRow(int uniqueId, string serverName, string centralBase, string mobileBase, bool encrypt, bool trustCert)
 		{
 			DataTable dt = (DataTable)_gridBase.DataSource;
-			var NewRow = dt.NewRow();
-			NewRow["UniqueId"] = uniqueId;
-			NewRow["ServerName"] = serverName;
-			NewRow["centralBaseName"] = centralBase;
-			NewRow["mobileBaseName"] = mobileBase;
-			NewRow["encrypt"] = encrypt;
-			NewRow["trustCert"] = trustCert;
-			dt.Rows.Add(NewRow);
+			var newRow = dt.NewRow();
+			newRow["UniqueId"] = uniqueId;
+			newRow["ServerName"] = serverName;
+			newRow["centralBaseName"] = centralBase;
+			newRow["mobileBaseName"] = mobileBase;
+			newRow["encrypt"] = encrypt;
+			newRow["trustCert"] = trustCert;
+			dt.Rows.Add(newRow);
 		}
 
 		public void ReloadDatabaseList()
